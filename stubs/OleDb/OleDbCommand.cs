@@ -1,0 +1,104 @@
+/*
+ * Stand-in for System.Data.OleDb's command and data adapter over the SQLite connection of
+ * OleDbConnection.cs. The Access SQL that the projects send is turned into SQLite's in the least
+ * code: a stored query (CREATE PROCEDURE) becomes a view, DROP TABLE of a view drops the view,
+ * '+' beside a string literal joins strings, and a count comes back as Int32, as Jet gives it.
+ */
+using System.Data.Common;
+using System.Text.RegularExpressions;
+using Mono.Data.Sqlite;
+
+namespace System.Data.OleDb
+{
+    public sealed class OleDbCommand : DbCommand
+    {
+        private readonly SqliteCommand m_Inner = new SqliteCommand();
+
+        public OleDbCommand()
+        {
+        }
+
+        public OleDbCommand(string cmdText)
+        {
+            CommandText = cmdText;
+        }
+
+        public override string CommandText { get; set; }
+        public override int CommandTimeout { get; set; }
+        public override CommandType CommandType { get; set; }
+        public override bool DesignTimeVisible { get; set; }
+        public override UpdateRowSource UpdatedRowSource { get; set; }
+        public new OleDbConnection Connection { get; set; }
+
+        protected override DbConnection DbConnection
+        {
+            get { return Connection; }
+            set { Connection = (OleDbConnection)value; }
+        }
+
+        protected override DbParameterCollection DbParameterCollection { get { return m_Inner.Parameters; } }
+        protected override DbTransaction DbTransaction { get; set; }
+
+        public override void Cancel()
+        {
+            m_Inner.Cancel();
+        }
+
+        public override void Prepare()
+        {
+        }
+
+        protected override DbParameter CreateDbParameter()
+        {
+            return m_Inner.CreateParameter();
+        }
+
+        private SqliteCommand Ready()
+        {
+            string sql = Regex.Replace(CommandText, @"^\s*create\s+procedure\b", "CREATE VIEW", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\+(?=\s*')|(?<='\s*)\+", "||");
+            Match drop = Regex.Match(sql, @"^\s*drop\s+table\s+(\w+)\s*$", RegexOptions.IgnoreCase);
+            if (drop.Success)
+            {
+                using (var kind = new SqliteCommand("select type from sqlite_master where name = @name collate nocase", Connection.Inner))
+                {
+                    kind.Parameters.AddWithValue("@name", drop.Groups[1].Value);
+                    if ("view".Equals(kind.ExecuteScalar())) sql = "DROP VIEW " + drop.Groups[1].Value;
+                }
+            }
+            m_Inner.Connection = Connection.Inner;
+            m_Inner.CommandText = sql;
+            return m_Inner;
+        }
+
+        public override int ExecuteNonQuery()
+        {
+            return Ready().ExecuteNonQuery();
+        }
+
+        public override object ExecuteScalar()
+        {
+            object value = Ready().ExecuteScalar();
+            if (value is long && (long)value >= int.MinValue && (long)value <= int.MaxValue) return (int)(long)value;
+            return value;
+        }
+
+        public new OleDbDataReader ExecuteReader()
+        {
+            return new OleDbDataReader(Ready().ExecuteReader());
+        }
+
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
+        {
+            return new OleDbDataReader(Ready().ExecuteReader(behavior));
+        }
+    }
+
+    public sealed class OleDbDataAdapter : DbDataAdapter
+    {
+        public OleDbDataAdapter(string selectCommandText, OleDbConnection selectConnection)
+        {
+            SelectCommand = new OleDbCommand(selectCommandText) { Connection = selectConnection };
+        }
+    }
+}
