@@ -5,15 +5,14 @@
  * '+' beside a string literal joins strings, and a count comes back as Int32, as Jet gives it.
  */
 using System.Data.Common;
+using System.Data.SqliteBridge;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
 namespace System.Data.OleDb
 {
-    public sealed class OleDbCommand : DbCommand
+    public sealed class OleDbCommand : BridgeCommand
     {
-        private readonly SqliteCommand m_Inner = new SqliteCommand();
-
         public OleDbCommand()
         {
         }
@@ -23,11 +22,6 @@ namespace System.Data.OleDb
             CommandText = cmdText;
         }
 
-        public override string CommandText { get; set; }
-        public override int CommandTimeout { get; set; }
-        public override CommandType CommandType { get; set; }
-        public override bool DesignTimeVisible { get; set; }
-        public override UpdateRowSource UpdatedRowSource { get; set; }
         public new OleDbConnection Connection { get; set; }
 
         protected override DbConnection DbConnection
@@ -36,24 +30,15 @@ namespace System.Data.OleDb
             set { Connection = (OleDbConnection)value; }
         }
 
-        protected override DbParameterCollection DbParameterCollection { get { return m_Inner.Parameters; } }
+        protected override DbParameterCollection DbParameterCollection { get { return Inner.Parameters; } }
         protected override DbTransaction DbTransaction { get; set; }
-
-        public override void Cancel()
-        {
-            m_Inner.Cancel();
-        }
-
-        public override void Prepare()
-        {
-        }
 
         protected override DbParameter CreateDbParameter()
         {
-            return m_Inner.CreateParameter();
+            return Inner.CreateParameter();
         }
 
-        private SqliteCommand Ready()
+        protected override SqliteCommand Ready()
         {
             string sql = Regex.Replace(CommandText, @"^\s*create\s+procedure\b", "CREATE VIEW", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\+(?=\s*')|(?<='\s*)\+", "||");
@@ -66,19 +51,14 @@ namespace System.Data.OleDb
                     if ("view".Equals(kind.ExecuteScalar())) sql = "DROP VIEW " + drop.Groups[1].Value;
                 }
             }
-            m_Inner.Connection = Connection.Inner;
-            m_Inner.CommandText = sql;
-            return m_Inner;
-        }
-
-        public override int ExecuteNonQuery()
-        {
-            return Ready().ExecuteNonQuery();
+            Inner.Connection = Connection.Inner;
+            Inner.CommandText = sql;
+            return Inner;
         }
 
         public override object ExecuteScalar()
         {
-            object value = Ready().ExecuteScalar();
+            object value = base.ExecuteScalar();
             if (value is long && (long)value >= int.MinValue && (long)value <= int.MaxValue) return (int)(long)value;
             return value;
         }

@@ -1,9 +1,10 @@
 /*
  * Stand-in for the Jet/ACE OLE DB client of System.Data.OleDb, which no Linux machine has. The
  * connection string keeps its Provider and Data Source keys; the .mdb file named by Data Source
- * is opened as a SQLite database through Mono.Data.Sqlite, and must exist, as Jet requires.
+ * is opened as a SQLite database through the shared connection of stubs/Sqlite.
  */
 using System.Data.Common;
+using System.Data.SqliteBridge;
 using Mono.Data.Sqlite;
 
 namespace System.Data.OleDb
@@ -12,10 +13,8 @@ namespace System.Data.OleDb
     {
     }
 
-    public sealed class OleDbConnection : DbConnection
+    public sealed class OleDbConnection : BridgeConnection
     {
-        internal SqliteConnection Inner;
-
         static OleDbConnection()
         {
             SqliteFunction.RegisterFunction(typeof(AccessInt));
@@ -26,57 +25,9 @@ namespace System.Data.OleDb
             ConnectionString = connectionString;
         }
 
-        public override string ConnectionString { get; set; }
-        public override string Database { get { return ""; } }
-        public override string ServerVersion { get { return Inner.ServerVersion; } }
-
-        public override string DataSource
-        {
-            get
-            {
-                var builder = new DbConnectionStringBuilder { ConnectionString = ConnectionString };
-                object source;
-                builder.TryGetValue("Data Source", out source);
-                return Convert.ToString(source).Replace('\\', IO.Path.DirectorySeparatorChar);
-            }
-        }
-
-        public override ConnectionState State
-        {
-            get { return Inner == null ? ConnectionState.Closed : Inner.State; }
-        }
-
-        public override void Open()
-        {
-            var builder = new SqliteConnectionStringBuilder { DataSource = DataSource, FailIfMissing = true };
-            Inner = new SqliteConnection(builder.ConnectionString);
-            Inner.Open();
-        }
-
-        public override void Close()
-        {
-            if (Inner != null) Inner.Close();
-        }
-
-        public override void ChangeDatabase(string databaseName)
-        {
-            Inner.ChangeDatabase(databaseName);
-        }
-
-        protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
-        {
-            return Inner.BeginTransaction(isolationLevel);
-        }
-
         protected override DbCommand CreateDbCommand()
         {
             return new OleDbCommand { Connection = this };
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing) Close();
-            base.Dispose(disposing);
         }
 
         /// <summary>Access's Int(x): the largest whole number not above x.</summary>
