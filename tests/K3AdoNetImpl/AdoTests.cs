@@ -186,5 +186,11 @@ namespace Tests.K3AdoNetImpl
             Assert.IsTrue(ro.Close());
             Assert.IsNull(ro.GetFieldValue(0));
         }
+
+        [Test]
+        public void A6_CompactionIsNotSupported()
+        {
+            Assert.Throws<global::K3AdoNetImpl.NotSupportedException>(() => new JetEngineImpl().CCompactDatabase(m_Path, m_Path + ".new"));
+        }
     }
 }
