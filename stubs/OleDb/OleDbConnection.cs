@@ -18,6 +18,7 @@ namespace System.Data.OleDb
         static OleDbConnection()
         {
             SqliteFunction.RegisterFunction(typeof(AccessInt));
+            SqliteFunction.RegisterFunction(typeof(AccessFirst));
         }
 
         public OleDbConnection(string connectionString)
@@ -37,6 +38,21 @@ namespace System.Data.OleDb
             public override object Invoke(object[] args)
             {
                 return args[0] is DBNull ? args[0] : (long)Math.Floor(Convert.ToDouble(args[0]));
+            }
+        }
+
+        /// <summary>Access's First(x): the value of the first row.</summary>
+        [SqliteFunction(Name = "first", Arguments = 1, FuncType = FunctionType.Aggregate)]
+        private sealed class AccessFirst : SqliteFunction
+        {
+            public override void Step(object[] args, int stepNumber, ref object contextData)
+            {
+                if (stepNumber == 1) contextData = args[0];
+            }
+
+            public override object Final(object contextData)
+            {
+                return contextData;
             }
         }
     }
