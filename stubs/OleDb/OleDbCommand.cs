@@ -2,7 +2,8 @@
  * Stand-in for System.Data.OleDb's command and data adapter over the SQLite connection of
  * OleDbConnection.cs. The Access SQL that the projects send is turned into SQLite's in the least
  * code: a stored query (CREATE PROCEDURE) becomes a view, DROP TABLE of a view drops the view,
- * '+' beside a string literal joins strings, and a count comes back as Int32, as Jet gives it.
+ * '+' beside a string literal joins strings, a qualified column of an unnamed derived table is found
+ * by its column name, and a count comes back as Int32, as Jet gives it.
  */
 using System.Data.Common;
 using System.Data.SqliteBridge;
@@ -42,6 +43,10 @@ namespace System.Data.OleDb
         {
             string sql = Regex.Replace(CommandText, @"^\s*create\s+procedure\b", "CREATE VIEW", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\+(?=\s*')|(?<='\s*)\+", "||");
+            Match derived = Regex.Match(sql, @"^(\s*(?:create\s+view\s+\w+\s+as\s+)?select\s+)((?:(?!\bselect\b).)*?)(?=\s+from\s*\()",
+                RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (derived.Success)
+                sql = derived.Groups[1].Value + Regex.Replace(derived.Groups[2].Value, @"\b[A-Za-z_]\w*\.(?=[A-Za-z_])", "") + sql.Substring(derived.Length);
             Match drop = Regex.Match(sql, @"^\s*drop\s+table\s+(\w+)\s*$", RegexOptions.IgnoreCase);
             if (drop.Success)
             {
