@@ -561,7 +561,7 @@ namespace FReportLibrary
                 }
                 if (!(nPow < 7))
                 {
-                    iPrec = (Int32)64;
+                    iPrec = iPrec1 = iPrec2 = (Int32)64;
                 }
                 // Size of one fraction step in inches; for example, precision 16 gives 0.0625.
                 dfrn1 = (1d) / iPrec;

@@ -1,8 +1,8 @@
 /*
  * Stand-in for the report engine's Report: it loads an .frx template (XML whose elements are
  * named after the object types below and whose attributes are their properties), keeps the
- * parameters and registered data, and prepares one page of text per template page, filling in
- * the bracketed expressions. Prepared pages are saved and loaded as XML. Nothing is drawn.
+ * parameters and registered data, and prepares one page per template page that holds the place
+ * and text of each visible text object, filling in the bracketed expressions. Prepared pages are saved and loaded as XML. Nothing is drawn.
  */
 using System;
 using System.Collections.Generic;
@@ -154,7 +154,9 @@ namespace FastReport
                     continue;
                 }
                 var text = obj as TextObject;
-                if (text != null) prepared.Add(new XElement("Text", new XAttribute("Name", text.Name ?? ""), Calc(text.Text, row)));
+                if (text != null)
+                    prepared.Add(new XElement("Text", new XAttribute("Name", text.Name ?? ""), new XAttribute("Left", text.Left),
+                        new XAttribute("Width", text.Width), Calc(text.Text, row)));
                 PrepareObjects(obj, prepared, row);
             }
         }
