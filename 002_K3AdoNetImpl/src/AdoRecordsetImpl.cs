@@ -1154,7 +1154,7 @@ namespace K3AdoNetImpl
             bool bRet = true;
             SqlConnection conn = null;
             // RepeatAction receives the work delegate and a second delegate that hands conn back
-            // to m_db; its m_stop flag, checked after it returns, turns the result false.
+            // to m_db; when the caller gives up, the exception leaves it and Open returns false.
             RepeatAction action = new RepeatAction(this, me =>
             {
                 // A fresh DataSet is made each time the delegate runs, so a retry never fills into

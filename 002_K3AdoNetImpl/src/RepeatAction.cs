@@ -1,7 +1,8 @@
 /*
  * Runs one operation and, whatever its end, its release step. When the operation throws, the
  * owner raises RepeatActionRaised with the exception and the message; the handler sets Stop to
- * give up, which leaves m_stop set, or leaves it clear to run the operation again.
+ * give up, which sets m_stop and lets the exception go on to the caller, or leaves it clear to run
+ * the operation again.
  */
 using System;
 
@@ -29,7 +30,7 @@ namespace K3AdoNetImpl
                     if (args.Stop)
                     {
                         m_stop = true;
-                        return;
+                        throw;
                     }
                 }
                 finally

@@ -92,7 +92,19 @@ namespace Tests.K3AdoNetImpl
             m_GiveUp = true;
             var rs = Watch(new AdoRecordsetImpl());
             Assert.IsFalse(rs.Open(m_Db, "Part", 2));
-            Assert.AreEqual(2, m_Prompts.Count);
+            Assert.AreEqual(-1, cmd.ExecuteEx());
+            Assert.AreEqual(3, m_Prompts.Count);
+        }
+
+        [Test]
+        public void A3_UpdateThatTheCallerGivesUpOnFails()
+        {
+            var rs = Watch(new AdoRecordsetImpl());
+            Assert.IsTrue(rs.Open(m_Db, "select * from Part", 1));
+            rs.NewRow();
+            rs.SetFieldValue("Id", 1);
+            Assert.IsFalse(rs.Update());
+            Assert.AreEqual(1, m_Prompts.Count);
         }
 
         [Test]
