@@ -72,7 +72,12 @@ namespace K3AdoNetImpl
 
         public static int fromCommandType(CommandType value)
         {
-            return s_adoCmdTypes[Array.IndexOf(s_cmdTypes, value)];
+            int i = Array.IndexOf(s_cmdTypes, value);
+            if (i < 0)
+            {
+                throw new InvalidEnumConversionException(Strings.STR_UNKNOWN_TYPE, (int)value);
+            }
+            return s_adoCmdTypes[i];
         }
 
         public static CommandType toCommandTypeFromOpenType(int value)

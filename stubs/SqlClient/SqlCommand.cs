@@ -79,10 +79,12 @@ namespace System.Data.SqlClient
     public sealed class SqlParameter : DbParameter
     {
         public override DbType DbType { get; set; }
-        public override ParameterDirection Direction { get; set; }
+        public override ParameterDirection Direction { get; set; } = ParameterDirection.Input;
         public override bool IsNullable { get; set; }
         public override string ParameterName { get; set; }
         public override int Size { get; set; }
+        public override byte Precision { get; set; }
+        public override byte Scale { get; set; }
         public override string SourceColumn { get; set; }
         public override bool SourceColumnNullMapping { get; set; }
         public override DataRowVersion SourceVersion { get; set; }

@@ -68,7 +68,7 @@ namespace System.Data.SqliteBridge
 
         public override string CommandText { get; set; }
         public override int CommandTimeout { get; set; }
-        public override CommandType CommandType { get; set; }
+        public override CommandType CommandType { get; set; } = CommandType.Text;
         public override bool DesignTimeVisible { get; set; }
         public override UpdateRowSource UpdatedRowSource { get; set; }
 

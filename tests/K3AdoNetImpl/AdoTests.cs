@@ -126,6 +126,18 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
+        public void A2_NewCommandAndParameterKeepTheClientDefaults()
+        {
+            var cmd = Watch(new AdoCommandImpl());
+            Assert.AreEqual(1, cmd.CommandType);
+            Assert.IsTrue(cmd.AddParameter("@price", 131, 1, 0, 10, 2, 1.5m));
+            Assert.AreEqual(1, cmd.GetParameterProperty(0, AdoCommandImpl.ParameterPropertyType.eDirection));
+            Assert.AreEqual(10, cmd.GetParameterProperty(0, AdoCommandImpl.ParameterPropertyType.ePrecision));
+            Assert.AreEqual(2, cmd.GetParameterProperty(0, AdoCommandImpl.ParameterPropertyType.eScale));
+            CollectionAssert.IsEmpty(m_Errors);
+        }
+
+        [Test]
         public void A2_ParameterMapsTypeAndDirectionCodes()
         {
             var param = Watch(new AdoParameterImpl(202, 50, 2, "@name", 0, 0));

@@ -16,6 +16,7 @@ namespace Tests.K3AdoNetImpl
             Assert.AreEqual(2, Utils.fromCommandType(CommandType.TableDirect));
             Assert.AreEqual(CommandType.TableDirect, Utils.toCommandTypeFromOpenType(2 | 0x80));
             Assert.Throws<InvalidEnumConversionException>(() => Utils.toCommandType(3));
+            Assert.Throws<InvalidEnumConversionException>(() => Utils.fromCommandType((CommandType)0));
             Assert.Throws<InvalidEnumConversionException>(() => Utils.toCommandTypeFromOpenType(0x100));
         }
 
