@@ -107,10 +107,11 @@ namespace K3AdoNetImpl
         {
             try
             {
-                // The type code is mapped to a DbType by Utils.toDbType. The byte casts keep only
+                // The type and direction codes are mapped through Utils. The byte casts keep only
                 // the low eight bits, so a precision of 300 is stored as 44. Any failure is logged
                 // and gives false.
                 m_cmd.Parameters.Add(new SqlParameter { ParameterName = name, DbType = Utils.toDbType(nType),
+                    Direction = Utils.toParameterDir(nDirection),
                     Size = nSize, Precision = (byte)nPrecision, Scale = (byte)nScale, Value = value });
                 return true;
             }

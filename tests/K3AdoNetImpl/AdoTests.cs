@@ -134,6 +134,8 @@ namespace Tests.K3AdoNetImpl
             Assert.AreEqual(1, cmd.GetParameterProperty(0, AdoCommandImpl.ParameterPropertyType.eDirection));
             Assert.AreEqual(10, cmd.GetParameterProperty(0, AdoCommandImpl.ParameterPropertyType.ePrecision));
             Assert.AreEqual(2, cmd.GetParameterProperty(0, AdoCommandImpl.ParameterPropertyType.eScale));
+            Assert.IsTrue(cmd.AddParameter("@total", 3, 2, 0, 0, 0, null));
+            Assert.AreEqual(2, cmd.GetParameterProperty(1, AdoCommandImpl.ParameterPropertyType.eDirection));
             CollectionAssert.IsEmpty(m_Errors);
         }
 
