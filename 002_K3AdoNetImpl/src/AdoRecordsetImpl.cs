@@ -1160,6 +1160,12 @@ namespace K3AdoNetImpl
                 // A fresh DataSet is made each time the delegate runs, so a retry never fills into
                 // a dataset left by an earlier attempt.
                 m_ds = new DataSet();
+                if (cmdType != Utils.INVALID_VALUE)
+                {
+                    // The converted type is stored in the base field m_cmdType, so Requery and
+                    // Resync reuse it; internalGetQuery reads it.
+                    m_cmdType = Utils.toCommandTypeFromOpenType(cmdType);
+                }
                 conn = m_db.getConnection();
                 m_da = new SqlDataAdapter(internalGetQuery(), conn);
                 // Filled rows become Unchanged, so a later Update sends only the edits made after
@@ -1168,12 +1174,6 @@ namespace K3AdoNetImpl
                 // The query joins the transaction open on m_db, if there is one; SqlClient rejects
                 // a command whose Transaction doesn't match one pending on its connection.
                 m_da.SelectCommand.Transaction = m_db.Transaction;
-                if (cmdType != Utils.INVALID_VALUE)
-                {
-                    // The converted type is stored in the base field m_cmdType, so Requery and
-                    // Resync reuse it.
-                    m_cmdType = Utils.toCommandTypeFromOpenType(cmdType);
-                }
                 m_da.SelectCommand.CommandType = m_cmdType;
                 try
                 {

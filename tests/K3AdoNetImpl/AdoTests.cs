@@ -189,6 +189,7 @@ namespace Tests.K3AdoNetImpl
         {
             var rs = Watch(new AdoRecordsetImpl());
             rs.SetMaxRecords(2);
+            Assert.IsTrue(rs.Open(m_Db, "Part", 2));
             Assert.IsTrue(rs.Open(m_Db, "select * from Part order by Qty", 1));
             Assert.AreEqual(2, rs.GetRecordCount());
             Assert.AreEqual("washer", rs.GetFieldValue("Name"));
