@@ -1301,7 +1301,7 @@ namespace K3AdoNetImpl
         {
             DataTable schemaTable = null;
             // The query runs again with CommandBehavior.SchemaOnly, which returns column metadata
-            // but no rows, and the command type here is always Text.
+            // but no rows, with the command type of the last open.
             if (m_curView.Table != null)
             {
                 SqlConnection conn = null;
@@ -1311,7 +1311,7 @@ namespace K3AdoNetImpl
                     using (SqlCommand cmd = conn.CreateCommand())
                     {
                         cmd.CommandText = GetQuery();
-                        cmd.CommandType = CommandType.Text;
+                        cmd.CommandType = m_cmdType;
                         cmd.Transaction = m_db.Transaction;
                         using (SqlDataReader reader = cmd.ExecuteReader(CommandBehavior.SchemaOnly))
                         {

@@ -595,14 +595,14 @@ namespace K3AdoNetImpl
             {
                 m_dr.Close();
             }
-            // Runs the query again on the connection doOpen took, so it works only after Open, and
-            // the command type here is always Text.
+            // Runs the query again on the connection doOpen took, so it works only after Open, with
+            // the command type of that open.
             SqlCommand cmd = new SqlCommand
             {
                 Connection = m_conn,
                 Transaction = m_db.Transaction,
                 CommandText = internalGetQuery(),
-                CommandType = CommandType.Text
+                CommandType = m_cmdType
             };
             m_dr = cmd.ExecuteReader();
             m_curReaderStatus = (m_dr.HasRows ? POS_BOF : POS_EOF);

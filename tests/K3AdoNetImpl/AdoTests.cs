@@ -158,6 +158,7 @@ namespace Tests.K3AdoNetImpl
             var rs = Watch(new AdoRecordsetImpl());
             Assert.IsTrue(rs.Open(m_Db, "Part", 2));
             Assert.AreEqual(3, rs.GetRecordCount());
+            Assert.AreEqual("Name", rs.GetFieldInfo(1).sName);
             Assert.IsTrue(rs.MoveLast());
             Assert.AreEqual("washer", rs.GetFieldValue("Name"));
             Assert.IsTrue(rs.SetFieldValue("Qty", 6));
@@ -210,6 +211,9 @@ namespace Tests.K3AdoNetImpl
             }
             Assert.AreEqual(new[] { "bolt 10", "nut 20", "washer 5" }, rows);
             Assert.AreEqual("Qty", ro.GetFieldInfo(1).sName);
+            Assert.IsTrue(ro.Open(m_Db, "Part", 2));
+            Assert.IsTrue(ro.MoveFirst());
+            Assert.AreEqual("bolt", ro.GetFieldValue("Name"));
             Assert.IsTrue(ro.Close());
             Assert.IsNull(ro.GetFieldValue(0));
         }
