@@ -153,8 +153,10 @@ namespace K3AdoNetImpl
                 {
                     conn.Open();
                     // Utils.fromSchemaType maps the integer to a GetSchema collection name; the
-                    // result goes into m_curSchema, which the field accessors don't read.
+                    // rows of m_curSchema are then navigated and read as a query's rows are.
                     m_curSchema = conn.GetSchema(Utils.fromSchemaType(schemaType));
+                    m_curView = new DataView(m_curSchema);
+                    m_curRow = (m_curView.Count > 0 ? 0 : POS_UNKNOWN);
                     conn.Close();
                     return (m_curSchema != null);
                 }

@@ -8,6 +8,7 @@
  */
 using System;
 using System.Data;
+using System.Data.Common;
 using System.Data.SqlClient;
 
 namespace K3AdoNetImpl
@@ -26,9 +27,9 @@ namespace K3AdoNetImpl
 
         /// <summary>
         /// The open reader; by default SqlClient allows one per connection, so it is closed before
-        /// the next query runs on m_conn.
+        /// the next query runs on m_conn. After OpenSchema it reads the rows of m_curSchema.
         /// </summary>
-        private SqlDataReader m_dr;
+        private DbDataReader m_dr;
         /// <summary>
         /// The connection is taken from m_db by doOpen and handed back in Close.
         /// </summary>
@@ -86,6 +87,9 @@ namespace K3AdoNetImpl
                     conn.Open();
                     m_curSchema = conn.GetSchema(Utils.fromSchemaType(schemaType));
                     conn.Close();
+                    Close();
+                    m_dr = m_curSchema.CreateDataReader();
+                    m_curReaderStatus = (m_dr.HasRows ? POS_BOF : POS_EOF);
                     return (m_curSchema != null);
                 }
             }
@@ -596,7 +600,7 @@ namespace K3AdoNetImpl
                 m_dr.Close();
             }
             // Runs the query again on the connection doOpen took, so it works only after Open, with
-            // the command type of that open.
+            // the command type of that open; after OpenSchema the schema rows are read again.
             SqlCommand cmd = new SqlCommand
             {
                 Connection = m_conn,
@@ -604,7 +608,7 @@ namespace K3AdoNetImpl
                 CommandText = internalGetQuery(),
                 CommandType = m_cmdType
             };
-            m_dr = cmd.ExecuteReader();
+            m_dr = (m_dr is DataTableReader ? m_curSchema.CreateDataReader() : (DbDataReader)cmd.ExecuteReader());
             m_curReaderStatus = (m_dr.HasRows ? POS_BOF : POS_EOF);
             return (m_dr != null);
         }

@@ -200,6 +200,22 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
+        public void A3_A4_SchemaRowsAreNavigatedAndRead()
+        {
+            var rs = Watch(new AdoRecordsetImpl());
+            rs.SetDatabase(m_Db);
+            Assert.IsTrue(rs.OpenSchema(20, null));
+            Assert.IsTrue(rs.FindFirst("TABLE_NAME = 'Part'", 1));
+            Assert.AreEqual("Part", rs.GetFieldValue("TABLE_NAME"));
+            var ro = Watch(new AdoRecordsetROImpl());
+            ro.SetDatabase(m_Db);
+            Assert.IsTrue(ro.OpenSchema(20, null));
+            Assert.IsTrue(ro.MoveFirst());
+            Assert.AreEqual("Part", ro.GetFieldValue("TABLE_NAME"));
+            CollectionAssert.IsEmpty(m_Errors);
+        }
+
+        [Test]
         public void A4_ReadOnlyRecordsetReadsRows()
         {
             var ro = Watch(new AdoRecordsetROImpl());
