@@ -10,6 +10,7 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -194,6 +195,12 @@ namespace FastReport
             {
                 if (!call.Success) return Convert.ToString(new DataTable().Compute(expression, ""), CultureInfo.InvariantCulture);
                 return Invoke(call.Groups[1].Value, call.Groups[2].Value) ?? expression;
+            }
+            catch (TargetInvocationException x)
+            {
+                // A called function's own exception leaves Prepare, as in the engine.
+                ExceptionDispatchInfo.Capture(x.InnerException).Throw();
+                throw;
             }
             catch (Exception)
             {

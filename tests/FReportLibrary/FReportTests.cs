@@ -304,6 +304,18 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
+        public void F8_CancelInAFunctionEndsThePrepare()
+        {
+            string path = Path.Combine(m_Dir, "stop.frx");
+            File.WriteAllText(path, File.ReadAllText(m_Template).Replace("[prmTitle], [vFeature.sStage]", "[PutMsg(Stop here?)]"));
+            FReport report = Loaded(0, path);
+            int result = 1;
+            Assert.AreEqual(new[] { "MessageBox", "Error" }, Closing(() => result = Prepare(report, false)));
+            Assert.AreEqual(0, result);
+            report.Dispose();
+        }
+
+        [Test]
         public void F8_InchRoundsToTheStepAndFormats()
         {
             Assert.AreEqual("2'-6 5/16\"", MsgFunc.Inch(30.3, 0, 16), "nearest sixteenth");
