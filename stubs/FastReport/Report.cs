@@ -1,12 +1,13 @@
 /*
  * Stand-in for the report engine's Report: it loads an .frx template (XML whose elements are
  * named after the object types below and whose attributes are their properties), keeps the
- * parameters and registered data, and prepares one page per template page that holds the place
+ * parameters, the template's own data connections and registered data, and prepares one page per template page that holds the place
  * and text of each visible text object, filling in the bracketed expressions. Prepared pages are saved and loaded as XML. Nothing is drawn.
  */
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.OleDb;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -25,6 +26,8 @@ namespace FastReport
         private Dictionary m_dictionary = new Dictionary();
         private readonly List<XElement> m_prepared = new List<XElement>();
         private DataSet m_data;
+        private DataSet m_own = new DataSet();
+        private List<XElement> m_connections = new List<XElement>();
         private int m_page, m_totalPages, m_pagesBefore;
 
         public bool UseFileCache { get; set; }
@@ -37,10 +40,14 @@ namespace FastReport
             XElement root = XDocument.Load(fileName).Root;
             Items.Clear();
             m_dictionary = new Dictionary();
+            m_connections = new List<XElement>();
             foreach (XElement e in root.Elements())
             {
                 if (e.Name.LocalName == "Dictionary")
+                {
                     foreach (XElement p in e.Elements("Parameter")) m_dictionary.Parameters.Add(ReadParameter(p));
+                    m_connections.AddRange(e.Elements().Where(c => c.Name.LocalName.EndsWith("DataConnection")));
+                }
                 else
                     ReadObject(e, this);
             }
@@ -126,6 +133,7 @@ namespace FastReport
             m_pagesBefore = m_prepared.Count;
             m_totalPages = pages.Count;
             ReportSettings settings = Config.ReportSettings;
+            FillConnections(settings);
             settings.OnStartProgress(this);
             for (int i = 0; i < pages.Count; i++) settings.OnProgress(this, i + 1, 0);
             for (m_page = 1; m_page <= pages.Count; m_page++)
@@ -141,6 +149,32 @@ namespace FastReport
             return true;
         }
 
+        /// <summary>Fills the tables of the template's own data connections through the OLE DB
+        /// client, with the connection string that the DatabaseLogin handlers give.</summary>
+        private void FillConnections(ReportSettings settings)
+        {
+            m_own = new DataSet();
+            foreach (XElement connection in m_connections)
+            {
+                var login = new DatabaseLoginEventArgs { ConnectionString = (string)connection.Attribute("ConnectionString") };
+                settings.OnDatabaseLogin(this, login);
+                using (var c = new OleDbConnection(login.ConnectionString))
+                    foreach (XElement source in connection.Elements("TableDataSource"))
+                    {
+                        var table = new DataTable((string)source.Attribute("Name"));
+                        string sql = (string)source.Attribute("SelectCommand") ?? "select * from " + (string)source.Attribute("TableName");
+                        new OleDbDataAdapter(sql, c).Fill(table);
+                        m_own.Tables.Add(table);
+                    }
+            }
+        }
+
+        /// <summary>A registered table, else one of the template's own connections.</summary>
+        private DataTable Table(string name)
+        {
+            return m_data != null && m_data.Tables.Contains(name) ? m_data.Tables[name] : m_own.Tables[name];
+        }
+
         private void PrepareObjects(Base parent, XElement prepared, DataRow row)
         {
             foreach (Base obj in parent.Items)
@@ -148,7 +182,7 @@ namespace FastReport
                 var component = obj as ComponentBase;
                 if (component != null && !component.Visible) continue;
                 var band = obj as DataBand;
-                DataTable table = band == null || m_data == null || band.DataSource == null ? null : m_data.Tables[band.DataSource];
+                DataTable table = band == null || band.DataSource == null ? null : Table(band.DataSource);
                 if (table != null)
                 {
                     foreach (DataRow r in table.Rows) PrepareObjects(obj, prepared, r);
@@ -183,7 +217,7 @@ namespace FastReport
             Parameter parameter = GetParameter(expression);
             if (parameter != null) return Convert.ToString(parameter.Value, CultureInfo.InvariantCulture);
             int dot = expression.LastIndexOf('.');
-            DataTable table = dot > 0 && m_data != null ? m_data.Tables[expression.Substring(0, dot)] : null;
+            DataTable table = dot > 0 ? Table(expression.Substring(0, dot)) : null;
             string column = dot > 0 ? expression.Substring(dot + 1) : null;
             if (table != null && table.Columns.Contains(column))
             {

@@ -1,6 +1,7 @@
 /*
  * Stand-in for the report engine's settings: the environment component, whose settings are the
- * static ones of Config, the preview buttons, and the progress events that Report.Prepare raises.
+ * static ones of Config, the preview buttons, and the progress and login events that Report.Prepare
+ * raises.
  */
 using System;
 using System.ComponentModel;
@@ -55,6 +56,7 @@ namespace FastReport
         public event EventHandler StartProgress;
         public event ProgressEventHandler Progress;
         public event EventHandler FinishProgress;
+        public event DatabaseLoginEventHandler DatabaseLogin;
 
         internal void OnStartProgress(object sender)
         {
@@ -64,6 +66,11 @@ namespace FastReport
         internal void OnProgress(object sender, int progress, int total)
         {
             if (Progress != null) Progress(sender, new ProgressEventArgs(progress, total));
+        }
+
+        internal void OnDatabaseLogin(object sender, DatabaseLoginEventArgs e)
+        {
+            if (DatabaseLogin != null) DatabaseLogin(sender, e);
         }
 
         internal void OnFinishProgress(object sender)
@@ -93,9 +100,13 @@ namespace FastReport
             set { Config.ReportSettings = value; }
         }
 
-        /// <summary>Asked for a connection string when a template's own connection opens;
-        /// templates here carry no connection of their own.</summary>
-        public event DatabaseLoginEventHandler DatabaseLogin;
+        /// <summary>Asked for a connection string when a template's own connection opens; kept on
+        /// the ReportSettings of Config, as the progress events are.</summary>
+        public event DatabaseLoginEventHandler DatabaseLogin
+        {
+            add { ReportSettings.DatabaseLogin += value; }
+            remove { ReportSettings.DatabaseLogin -= value; }
+        }
     }
 }
 

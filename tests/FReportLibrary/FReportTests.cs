@@ -173,6 +173,17 @@ namespace Tests.FReportLibrary
             report.Dispose();
         }
 
+        [Test]
+        public void F3_TemplateConnectionShowsTheLogRowsOfItsMode()
+        {
+            FReport report = Loaded(2, m_Template);
+            Assert.AreEqual(1, Prepare(report, false));
+            Func<string, IEnumerable<string>> texts = name => Pages(report)[0].Elements("Text").Where(t => (string)t.Attribute("Name") == name).Select(t => t.Value);
+            Assert.AreEqual(new[] { "Columns", "North wall" }, texts("LogName"), "the ALLLog query that AllLog_CS made");
+            Assert.AreEqual(new[] { "3", "6" }, texts("LogLength"));
+            report.Dispose();
+        }
+
         [TestCase(false, 0, 0f, 150f, 150f, 40f)]
         [TestCase(false, 1, 2f, 141f, 143f, 40f)]
         [TestCase(true, 0, 0f, 191.03f, 191.03f, 10.16f)]
@@ -293,8 +304,8 @@ namespace Tests.FReportLibrary
         [Test]
         public void F8_FunctionsAreRegisteredOnceAndCalledFromTheTemplate()
         {
-            FReport report = Loaded(0, m_Template);
             new FReport(0).Dispose();
+            FReport report = Loaded(0, m_Template);
             Assert.IsTrue(report.IsCategoryFunction("MyFuncs"));
             Assert.IsFalse(report.IsCategoryFunction("Other"));
             Assert.AreEqual(1, RegisteredObjects.Functions.Items[0].Items.Count(c => c.Name == "MyFuncs"));
