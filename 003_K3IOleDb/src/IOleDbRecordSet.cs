@@ -148,7 +148,7 @@ namespace K3IOleDb
         public void Close()
         {
             // The reader is closed before the connection it reads from.
-            m_Reader.Close();
+            m_Reader?.Close();
             m_connection.Close();
         }
     }

@@ -72,6 +72,7 @@ namespace Tests.K3IOleDb
             Assert.IsFalse(rs.MoveNext(), "nothing open");
             Assert.IsFalse(rs.Open(m_Path, "NoSuchTable"));
             Assert.AreEqual(-1, rs.GetRecordCount());
+            rs.Close();
             Assert.IsTrue(rs.Open(m_Path, "Beam"));
             rs.MoveFirst();
             int id = 7;
