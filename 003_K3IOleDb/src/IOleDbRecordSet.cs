@@ -119,7 +119,14 @@ namespace K3IOleDb
             }
             if ((FieldID >= 0 && FieldID < m_Reader.FieldCount) && m_Reader.HasRows)
             {
-                Value = m_Reader.GetDouble(FieldID);
+                try
+                {
+                    Value = m_Reader.GetDouble(FieldID);
+                }
+                catch (Exception ex)
+                {
+                    return false;
+                }
                 return true;
             }
             else

@@ -74,6 +74,8 @@ namespace Tests.K3IOleDb
             Assert.AreEqual(-1, rs.GetRecordCount());
             rs.Close();
             Assert.IsTrue(rs.Open(m_Path, "Beam"));
+            double length = 7;
+            Assert.IsFalse(rs.GetFieldValue(1, ref length), "no row read yet");
             rs.MoveFirst();
             int id = 7;
             Assert.IsFalse(rs.GetFieldValue(3, ref id), "index past the last column");
