@@ -143,7 +143,14 @@ namespace K3IOleDb
             }
             if ((FieldID >= 0 && FieldID < m_Reader.FieldCount) && m_Reader.HasRows)
             {
-                Value = m_Reader.GetString(FieldID);
+                try
+                {
+                    Value = m_Reader.GetString(FieldID);
+                }
+                catch (Exception ex)
+                {
+                    return false;
+                }
                 return true;
             }
             else

@@ -75,7 +75,9 @@ namespace Tests.K3IOleDb
             rs.Close();
             Assert.IsTrue(rs.Open(m_Path, "Beam"));
             double length = 7;
+            string name = "none";
             Assert.IsFalse(rs.GetFieldValue(1, ref length), "no row read yet");
+            Assert.IsFalse(rs.GetFieldValue(2, ref name), "no row read yet");
             rs.MoveFirst();
             int id = 7;
             Assert.IsFalse(rs.GetFieldValue(3, ref id), "index past the last column");
