@@ -42,6 +42,10 @@ namespace K3IOleDb
 
         public bool Open(string PathToBase, string TableName)
         {            
+            if (m_connection != null)
+            {
+                Close();
+            }
             m_ConnBuilder.Add("Data Source", PathToBase);
             m_connection = new OleDbConnection(m_ConnBuilder.ConnectionString);            
             OleDbCommand cmd = new OleDbCommand("SELECT * From " + QuoteName(TableName));                       
@@ -59,6 +63,7 @@ namespace K3IOleDb
             }
             catch(Exception ex)
             { 
+                Close();
                 return false;
             }
             return true;
