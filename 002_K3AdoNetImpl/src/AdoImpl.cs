@@ -107,7 +107,7 @@ namespace K3AdoNetImpl
             if (m_showErrors)
             {
                 K3AdoExceptionArgs args = new K3AdoExceptionArgs { Exception = e };
-                ExceptionRaised.Invoke(this, args);
+                ExceptionRaised?.Invoke(this, args);
             }
         }
 
@@ -120,7 +120,7 @@ namespace K3AdoNetImpl
             if (m_showErrors)
             {
                 K3AdoExceptionArgs args = new K3AdoExceptionArgs { Exception = null, Message = msg };
-                ExceptionRaised.Invoke(this, args);
+                ExceptionRaised?.Invoke(this, args);
             }
         }
 

@@ -78,6 +78,17 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
+        public void A1_FailuresWithNoHandlerAttachedAreReturned()
+        {
+            var db = new AdoDatabaseImpl();
+            Assert.IsFalse(db.Open("Data Source=" + m_Path + ".missing", null, null));
+            Assert.AreEqual(14, db.GetLastErrorCode());
+            var rs = new AdoRecordsetImpl();
+            Assert.IsTrue(rs.Open(m_Db, "Part", 2));
+            Assert.IsNull(rs.GetFieldValue(9));
+        }
+
+        [Test]
         public void A1_LostConnectionIsRepeatedUntilTheCallerGivesUp()
         {
             var cmd = Watch(new AdoCommandImpl());
