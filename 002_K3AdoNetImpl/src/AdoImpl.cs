@@ -98,7 +98,9 @@ namespace K3AdoNetImpl
 
         public void RaiseRepeatAction(K3AdoRepeatActionArgs args)
         {
-            RepeatActionRaised.Invoke(this, args);
+            // With no handler to ask, the action is given up.
+            args.Stop |= (RepeatActionRaised == null);
+            RepeatActionRaised?.Invoke(this, args);
         }
 
         protected void logError(Exception e)

@@ -86,6 +86,12 @@ namespace Tests.K3AdoNetImpl
             var rs = new AdoRecordsetImpl();
             Assert.IsTrue(rs.Open(m_Db, "Part", 2));
             Assert.IsNull(rs.GetFieldValue(9));
+            var cmd = new AdoCommandImpl();
+            cmd.SetDatabase(m_Db);
+            cmd.Text = "create table Log (Id int)";
+            File.Delete(m_Path);
+            Assert.AreEqual(-1, cmd.ExecuteEx());
+            Assert.AreEqual(14, cmd.GetLastErrorCode());
         }
 
         [Test]
