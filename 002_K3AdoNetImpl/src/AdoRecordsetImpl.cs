@@ -193,6 +193,7 @@ namespace K3AdoNetImpl
                 // they apply to the next Open.
                 m_props.Clear();
                 m_curRow = POS_UNKNOWN;
+                m_finder = null;
                 m_curView = null;
                 m_curSchema = null;
                 m_ds = null;
@@ -1160,8 +1161,9 @@ namespace K3AdoNetImpl
             RepeatAction action = new RepeatAction(this, me =>
             {
                 // A fresh DataSet is made each time the delegate runs, so a retry never fills into
-                // a dataset left by an earlier attempt.
+                // a dataset left by an earlier attempt, and a find over the old rows ends.
                 m_ds = new DataSet();
+                m_finder = null;
                 if (cmdType != Utils.INVALID_VALUE)
                 {
                     // The converted type is stored in the base field m_cmdType, so Requery and

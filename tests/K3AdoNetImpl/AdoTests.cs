@@ -191,6 +191,9 @@ namespace Tests.K3AdoNetImpl
             Assert.IsTrue(rs.FindNext());
             Assert.AreEqual("washer", rs.GetFieldValue("Name"));
             Assert.IsFalse(rs.FindNext());
+            Assert.IsTrue(rs.FindFirst("Qty < 10", -1));
+            Assert.IsTrue(rs.Requery());
+            Assert.AreEqual("nut", rs.GetFieldValue("Name"));
 
             Assert.IsTrue(rs.SetFilter("Name = 'bolt'"));
             Assert.AreEqual(1, rs.GetRecordCount());
