@@ -948,8 +948,14 @@ namespace K3AdoNetImpl
                     DataView view = new DataView(m_curView.Table) { RowFilter = curFilter };
                     m_finder = new FindIterator(view, nDir);
                     // Until the search ends, getCurrentRow serves the finder's row, but field
-                    // access still requires m_curRow to hold a valid position.
-                    return m_finder.First();
+                    // access still requires m_curRow to hold a valid position. A search that
+                    // finds nothing ends at once.
+                    bool found = m_finder.First();
+                    if (!found)
+                    {
+                        m_finder = null;
+                    }
+                    return found;
                 }
             }
             catch (Exception e)

@@ -194,6 +194,8 @@ namespace Tests.K3AdoNetImpl
             Assert.IsTrue(rs.FindFirst("Qty < 10", -1));
             Assert.IsTrue(rs.Requery());
             Assert.AreEqual("nut", rs.GetFieldValue("Name"));
+            Assert.IsFalse(rs.FindFirst("Qty > 100", 1));
+            Assert.AreEqual("nut", rs.GetFieldValue("Name"));
 
             Assert.IsTrue(rs.SetFilter("Name = 'bolt'"));
             Assert.AreEqual(1, rs.GetRecordCount());
