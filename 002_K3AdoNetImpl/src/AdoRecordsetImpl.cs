@@ -881,7 +881,7 @@ namespace K3AdoNetImpl
                 {
                     throw new Exception(Strings.STR_RS_EOF_POS);
                 }
-                m_curRow++;
+                m_curRow = (IsBof() ? 0 : m_curRow + 1);
                 // Passing the last index becomes the EOF sentinel: with 3 rows, index 2 steps to
                 // 3, which is replaced by -3, and MoveNext returns false.
                 if (m_curRow >= m_curView.Count)

@@ -176,6 +176,9 @@ namespace Tests.K3AdoNetImpl
             Assert.IsTrue(rs.Open(m_Db, "Part", 2));
             Assert.AreEqual(3, rs.GetRecordCount());
             Assert.AreEqual("Name", rs.GetFieldInfo(1).sName);
+            Assert.IsFalse(rs.MovePrevious());
+            Assert.IsTrue(rs.MoveNext());
+            Assert.AreEqual("bolt", rs.GetFieldValue("Name"));
             Assert.IsTrue(rs.MoveLast());
             Assert.AreEqual("washer", rs.GetFieldValue("Name"));
             Assert.IsTrue(rs.SetFieldValue("Qty", 6));
