@@ -910,7 +910,7 @@ namespace K3AdoNetImpl
                 {
                     throw new Exception(Strings.STR_RS_BOF_POS);
                 }
-                m_curRow--;
+                m_curRow = (IsEof() ? m_curView.Count : m_curRow) - 1;
                 // Stepping below index 0 becomes BOF and returns false.
                 if (m_curRow < 0)
                 {

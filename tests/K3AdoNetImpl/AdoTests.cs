@@ -180,6 +180,8 @@ namespace Tests.K3AdoNetImpl
             Assert.IsTrue(rs.MoveNext());
             Assert.AreEqual("bolt", rs.GetFieldValue("Name"));
             Assert.IsTrue(rs.MoveLast());
+            Assert.IsFalse(rs.MoveNext());
+            Assert.IsTrue(rs.MovePrevious());
             Assert.AreEqual("washer", rs.GetFieldValue("Name"));
             Assert.IsTrue(rs.SetFieldValue("Qty", 6));
             Assert.IsTrue(rs.NewRow());
