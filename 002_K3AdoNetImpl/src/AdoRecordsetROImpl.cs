@@ -567,13 +567,15 @@ namespace K3AdoNetImpl
         private bool doOpen(int cmdType)
         {
             // Every call takes a connection from m_db and stores it in m_conn, which Close later
-            // releases.
+            // releases; the one taken before goes back to m_db once its reader is closed.
+            SqlConnection prevConn = m_conn;
             m_conn = m_db.getConnection();
             // The earlier reader has to be closed before a new command can run.
             if (m_dr != null)
             {
                 m_dr.Close();
             }
+            m_db.ReleaseConnection(prevConn);
             if (cmdType != Utils.INVALID_VALUE)
             {
                 // The converted command type is stored in the base field for later reruns.

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
 using System.IO;
+using System.Reflection;
 using K3AdoNetImpl;
 using NUnit.Framework;
 
@@ -254,6 +257,9 @@ namespace Tests.K3AdoNetImpl
             }
             Assert.AreEqual(new[] { "bolt 10", "nut 20", "washer 5" }, rows);
             Assert.AreEqual("Qty", ro.GetFieldInfo(1).sName);
+            var conn = (DbConnection)typeof(AdoRecordsetROImpl).GetField("m_conn", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ro);
+            Assert.IsTrue(ro.Requery());
+            Assert.AreEqual(ConnectionState.Closed, conn.State);
             Assert.IsTrue(ro.Open(m_Db, "Part", 2));
             Assert.IsTrue(ro.MoveFirst());
             Assert.AreEqual("bolt", ro.GetFieldValue("Name"));
