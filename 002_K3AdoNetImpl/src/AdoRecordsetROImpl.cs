@@ -632,6 +632,8 @@ namespace K3AdoNetImpl
                 m_curReaderStatus = POS_EOF;
                 return false;
             }
+            // On a row the status is 0, none of the sentinels.
+            m_curReaderStatus = 0;
             return true;
         }
 

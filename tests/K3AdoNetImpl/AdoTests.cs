@@ -262,6 +262,7 @@ namespace Tests.K3AdoNetImpl
             Assert.AreEqual(ConnectionState.Closed, conn.State);
             Assert.IsTrue(ro.Open(m_Db, "Part", 2));
             Assert.IsTrue(ro.MoveFirst());
+            Assert.IsFalse(ro.IsBof());
             Assert.AreEqual("bolt", ro.GetFieldValue("Name"));
             Assert.IsTrue(ro.Close());
             Assert.IsNull(ro.GetFieldValue(0));
