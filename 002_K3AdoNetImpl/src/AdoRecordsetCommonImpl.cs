@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Collections.Specialized;
+using System.Text.RegularExpressions;
 
 namespace K3AdoNetImpl
 {
@@ -257,10 +258,18 @@ namespace K3AdoNetImpl
         {
             if (m_cmdType == CommandType.Text)
             {
-                // Only text commands with a positive limit are wrapped. A limit of 0 or below, or
+                // Only text commands with a positive limit are limited. A limit of 0 or below, or
                 // any other command type, runs the query unchanged.
                 if (m_maxRecords > 0)
                 {
+                    // A derived table can't hold ORDER BY, so a select with one and no TOP of its
+                    // own takes the TOP itself, after any ALL or DISTINCT.
+                    Match select = Regex.Match(m_query, @"^\s*select\s+((all|distinct)\s+)?(?!\s|top\b|all\b|distinct\b)",
+                        RegexOptions.IgnoreCase);
+                    if (select.Success && Regex.IsMatch(m_query, @"\border\s+by\b", RegexOptions.IgnoreCase))
+                    {
+                        return m_query.Insert(select.Length, "top " + m_maxRecords + " ");
+                    }
                     return string.Format(QUERY_WRAP_MAXRECORDS, m_maxRecords, m_query);
                 }
             }
