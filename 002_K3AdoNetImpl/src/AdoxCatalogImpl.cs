@@ -37,16 +37,20 @@ namespace K3AdoNetImpl
 
 
         /// <summary>
-        /// Creates the database described by connString and then opens the connection the catalog
-        /// attached to itself; if only the second step fails, false is returned but whatever the
-        /// first step created remains.
+        /// Creates the database described by connString, which also opens the connection the
+        /// catalog attaches to itself, so that connection is opened here only while it is closed
+        /// (State 0); if only the second step fails, false is returned but whatever the first step
+        /// created remains.
         /// </summary>
         public bool Create(string connString)
         {
             try
             {
                 Catalog.Create(connString);
-                Catalog.ActiveConnection.Open();
+                if (Catalog.ActiveConnection.State == 0)
+                {
+                    Catalog.ActiveConnection.Open();
+                }
                 return true;
             }
             catch (Exception v_e)
