@@ -91,14 +91,14 @@ namespace K3AdoNetImpl
 
 
         /// <summary>
-        /// Returns the procedure's Command value as a string; null when Proc is unset or the read
+        /// Returns the text of the procedure's Command object; null when Proc is unset or the read
         /// fails.
         /// </summary>
         public string GetCommandName()
         {
             try
             {
-                return Proc.Command;
+                return Proc.Command.CommandText;
             }
             catch (Exception v_e)
             {
