@@ -77,9 +77,9 @@ namespace K3AdoNetImpl
         {
             try
             {
-                // Going through dynamic converts the command object to string at run time; if it
-                // cannot be converted, the error is logged and null is returned.
-                dynamic result = View.Command;
+                // The view's Command is a command object; its CommandText, read through dynamic,
+                // holds the text. A failed read is logged and null is returned.
+                dynamic result = View.Command.CommandText;
                 return result;
             }
             catch (Exception x)
