@@ -1198,7 +1198,7 @@ namespace K3AdoNetImpl
                     logError("Ошибка\n" + e.Message + "\nво время выполнения SQL-запроса\n" + m_da.SelectCommand.CommandText);
                     bRet = false;
                 }
-                // When there are no tables, the previous view and position stay as they were.
+                // When there are no tables, no view is left over the previous rows.
                 if (m_ds.Tables.Count > 0)
                 {
                     m_curRecordset = 0;
@@ -1211,6 +1211,11 @@ namespace K3AdoNetImpl
                     // set is empty.
                     m_curRow = (m_curView.Count > 0 ? 0 : POS_UNKNOWN);
                     m_curPage = m_maxPages = 0;
+                }
+                else
+                {
+                    m_curView = null;
+                    m_curRow = POS_UNKNOWN;
                 }
             },
             me =>
