@@ -340,8 +340,9 @@ namespace K3AdoNetImpl
             {
                 return Table.Keys[index].Name;
             }
-            catch (Exception)
+            catch (Exception v_e)
             {
+                logError(v_e);
             }
             return null;
         }
