@@ -1086,8 +1086,10 @@ namespace K3AdoNetImpl
                                     Sort = m_sort,
                                     RowFilter = m_filter
                                 };
-                    // An empty result set leaves the cursor unknown, not at EOF.
+                    // An empty result set leaves the cursor unknown, not at EOF, and a find over
+                    // the earlier result set ends.
                     m_curRow = (m_curView.Count > 0 ? 0 : POS_UNKNOWN);
+                    m_finder = null;
                     return true;
                 }
             }

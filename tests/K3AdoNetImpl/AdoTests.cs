@@ -230,6 +230,16 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
+        public void A3_NextRecordsetShowsTheNextResultAfterAFind()
+        {
+            var rs = Watch(new AdoRecordsetImpl());
+            Assert.IsTrue(rs.Open(m_Db, "select Name from Part where Qty = 10; select Name from Part where Qty = 20", 1));
+            Assert.IsTrue(rs.FindFirst("Name = 'bolt'", 1));
+            Assert.IsTrue(rs.NextRecordset());
+            Assert.AreEqual("nut", rs.GetFieldValue("Name"));
+        }
+
+        [Test]
         public void A3_A4_SchemaRowsAreNavigatedAndRead()
         {
             var rs = Watch(new AdoRecordsetImpl());
