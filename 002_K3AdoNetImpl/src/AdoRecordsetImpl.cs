@@ -157,6 +157,7 @@ namespace K3AdoNetImpl
                     m_curSchema = conn.GetSchema(Utils.fromSchemaType(schemaType));
                     m_curView = new DataView(m_curSchema);
                     m_curRow = (m_curView.Count > 0 ? 0 : POS_UNKNOWN);
+                    m_finder = null;
                     conn.Close();
                     return (m_curSchema != null);
                 }

@@ -243,8 +243,10 @@ namespace Tests.K3AdoNetImpl
         public void A3_A4_SchemaRowsAreNavigatedAndRead()
         {
             var rs = Watch(new AdoRecordsetImpl());
-            rs.SetDatabase(m_Db);
+            Assert.IsTrue(rs.Open(m_Db, "Part", 2));
+            Assert.IsTrue(rs.FindFirst("Name = 'nut'", 1));
             Assert.IsTrue(rs.OpenSchema(20, null));
+            Assert.AreEqual("Part", rs.GetFieldValue("TABLE_NAME"));
             Assert.IsTrue(rs.FindFirst("TABLE_NAME = 'Part'", 1));
             Assert.AreEqual("Part", rs.GetFieldValue("TABLE_NAME"));
             var ro = Watch(new AdoRecordsetROImpl());
