@@ -117,7 +117,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A3_UpdateThatTheCallerGivesUpOnFails()
+        public void A3_UpdateAndDeleteThatTheCallerGivesUpOnFail()
         {
             var rs = Watch(new AdoRecordsetImpl());
             Assert.IsTrue(rs.Open(m_Db, "select * from Part", 1));
@@ -125,6 +125,11 @@ namespace Tests.K3AdoNetImpl
             rs.SetFieldValue("Id", 1);
             Assert.IsFalse(rs.Update());
             Assert.AreEqual(1, m_Prompts.Count);
+            var del = Watch(new AdoRecordsetImpl());
+            Assert.IsTrue(del.Open(m_Db, "select * from Part", 1));
+            File.Delete(m_Path);
+            Assert.IsFalse(del.Delete());
+            Assert.AreEqual(2, m_Prompts.Count);
         }
 
         [Test]
