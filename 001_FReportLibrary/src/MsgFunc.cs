@@ -655,7 +655,7 @@ namespace FReportLibrary
                     // Decimal inches with the fraction times 100.5 truncated; 30.3125 gives
                     // 30.31".
                     case 1:
-                        sRes = ((Int32)vIn).ToString() + '.' + ((Int32)(100.5 * vFin)).ToString() + '"';
+                        sRes = ((Int32)vIn).ToString() + '.' + ((Int32)(100.5 * vFin)).ToString("00") + '"';
                         break;
                     // Decimal feet from dRndVal times 1000.5 truncated; 30.3125 gives 2.526'.
                     case 2:
