@@ -659,7 +659,7 @@ namespace FReportLibrary
                         break;
                     // Decimal feet from dRndVal times 1000.5 truncated; 30.3125 gives 2.526'.
                     case 2:
-                        sRes = ((Int32)vFt).ToString() + '.' + ((Int32)(1000.5 * dRndVal)).ToString() + '\'';
+                        sRes = ((Int32)vFt).ToString() + '.' + ((Int32)(1000.5 * dRndVal)).ToString("000") + '\'';
                         break;
                     // Whole inches and a reduced fraction without feet; 30.3125 gives 30 5/16".
                     // The inch mark is added only when there is a fraction.

@@ -333,6 +333,7 @@ namespace Tests.FReportLibrary
             Assert.AreEqual("30.31\"", MsgFunc.Inch(30.3125, 1, 16));
             Assert.AreEqual("30.06\"", MsgFunc.Inch(30.0625, 1, 16), "a leading zero in the fraction");
             Assert.AreEqual("2.526'", MsgFunc.Inch(30.3125, 2, 16));
+            Assert.AreEqual("2.041'", MsgFunc.Inch(24.5, 2, 16), "leading zeros in the feet fraction");
             Assert.AreEqual("30 5/16\"", MsgFunc.Inch(30.3125, 3, 16));
             Assert.AreEqual("3\"", MsgFunc.Inch(2.98, 0, 16), "within half a step of the next inch");
             Assert.AreEqual("30 1/64\"", MsgFunc.Inch(30.016, 3, 10), "a precision that is no power of two becomes 64");
