@@ -277,6 +277,10 @@ namespace FReportLibrary
         /// </summary>
         public void Dispose()
         {
+            // The progress events are process-wide, so they must no longer reach this instance.
+            FastReport.Utils.Config.ReportSettings.StartProgress -= new EventHandler(ReportSettings_StartProgress);
+            FastReport.Utils.Config.ReportSettings.Progress -= new ProgressEventHandler(ReportSettings_Progress);
+            FastReport.Utils.Config.ReportSettings.FinishProgress -= new EventHandler(ReportSettings_FinishProgress);
             if (environmentSettings1 != null)
                 environmentSettings1.Dispose();
             if (dst != null)

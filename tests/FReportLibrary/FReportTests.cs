@@ -395,5 +395,18 @@ namespace Tests.FReportLibrary
             Assert.IsEmpty(Application.OpenForms.OfType<FormProgress>());
             report.Dispose();
         }
+
+        [Test]
+        public void F9_ADisposedAlbumLeavesTheProgressOfOtherReports()
+        {
+            FReport other = Loaded(0, m_Template);
+            FReport album = Loaded(0, Template(15));
+            Assert.AreEqual(1, Prepare(album, false));
+            album.Dispose();
+            int result = 0;
+            Assert.IsEmpty(Closing(() => result = Prepare(other, false)));
+            Assert.AreEqual(1, result);
+            other.Dispose();
+        }
     }
 }
