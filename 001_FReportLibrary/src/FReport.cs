@@ -636,11 +636,17 @@ namespace FReportLibrary
             {
                 // From the second row on, the template is reloaded and its defaults are reapplied,
                 // so the layout changes InitPage made for the previous page don't carry over; the
-                // cached iPrmM, iNPage and iFrame are then set again below.
+                // parameter values from before the reload, the caller's among them, are put back,
+                // and the cached iPrmM, iNPage and iFrame are then set again below.
                 if (iPages > 0)
                 {
+                    Dictionary<string, object> values = new Dictionary<string, object>();
+                    foreach (Parameter param in report1.Dictionary.Parameters)
+                        values[param.Name] = param.Value;
                      report1.Load(sNameForm);
                     SetDefParam();
+                    foreach (KeyValuePair<string, object> value in values)
+                        report1.SetParameterValue(value.Key, value.Value);
                 }
                 iPages++;
                 int iPaper = dtReader.GetInt32(dtReader.GetOrdinal("Paper"));

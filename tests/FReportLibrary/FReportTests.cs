@@ -217,9 +217,11 @@ namespace Tests.FReportLibrary
         {
             FReport report = Loaded(0, Template(5));
             report.SetIParameter("prmMode", 5);
+            report.SetSParameter("prmTitle", "House");
             Assert.AreEqual(1, Prepare(report, false));
             Assert.AreEqual(new[] { "210x297", "420x297" },
                 Pages(report).Select(p => (string)p.Attribute("Width") + "x" + (string)p.Attribute("Height")));
+            Assert.AreEqual(new[] { "House, Stage P", "House, Stage P" }, Pages(report).Select(p => Text(p, "Title1").Value), "the caller's title on each drawing");
             Assert.AreEqual(2, MsgFunc.repNum);
             report.Dispose();
         }
