@@ -590,6 +590,11 @@ namespace FReportLibrary
             catch (Exception exp)
             {
                 logWriteLine("Error in PrepareReport " + exp.Message);
+                if (conn != null)
+                {
+                    conn.Close();
+                    MsgFunc.conn = null;
+                }
 
                 string tt = "Error: TargetSite -" + (exp.TargetSite == null ? "" : exp.TargetSite.ToString()) +
                 "\r\nMessage:" + exp.Message +
