@@ -708,6 +708,7 @@ namespace FReportLibrary
                 conn = DataConnectionFactory(ConnectionString);
                 conn.Open();
             }
+            conn.Close();
             return null;
         }
 
