@@ -884,16 +884,16 @@ namespace FReportLibrary
 
         /// <summary>
         /// Prepares data and layout like PrepareReport but skips the ready-flag handshake, then
-        /// opens the designer modally. Errors are caught without a message, and the connection
-        /// stays open if the designer throws.
+        /// opens the designer modally. An error is shown in a message, and the connection closed.
         /// </summary>
         private void Disigner()
         {
             operation = FR_OPERATION.FR_DESIGN;
+            DbConnection conn = null;
             try
             {
                 ConnectionString = sDataBase1;
-                DbConnection conn = DataConnectionFactory(ConnectionString);
+                conn = DataConnectionFactory(ConnectionString);
                 conn.Open();
 
                 DataSet dst = FillData(conn);
@@ -912,7 +912,12 @@ namespace FReportLibrary
                 string tt = "Error: TargetSite -" + (exp.TargetSite == null ? "" : exp.TargetSite.ToString()) +
                 "\r\nMessage:" + exp.Message +
                     "\r\nSource:" + exp.Source;
-
+                if (conn != null)
+                {
+                    conn.Close();
+                    MsgFunc.conn = null;
+                }
+                MessageBox.Show(tt, "Error");
             }
             operation = FR_OPERATION.FR_OPER;
         }
