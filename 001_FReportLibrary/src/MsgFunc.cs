@@ -498,6 +498,7 @@ namespace FReportLibrary
 
                     if (status != 0)
                     {
+                        graphics.Dispose(); newBitmap.Dispose(); metafileAttributes.Dispose(); metafile.Dispose();
                         throw new Exception("Can't convert " + pathImg);
                     }
 
@@ -512,6 +513,7 @@ namespace FReportLibrary
                         // Save to disk
                         pathEmf = Path.ChangeExtension(pathImg, ".emf");
                         obj.Save(pathEmf);
+                        graphics.Dispose(); metafileAttributes.Dispose(); metafile.Dispose();
                         newBitmap.Dispose();
                     }
                 }
