@@ -1,4 +1,4 @@
-// The caller's part for 002_K3AdoNetImpl: makes a database file, then runs statements, a
+// The caller's part for K3AdoNetImpl: makes a database file, then runs statements, a
 // transaction, a command with parameters, and both recordsets on it.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// The caller's part for 003_K3IOleDb: makes a base from the template, fills a table and reads it back.
+// The caller's part for K3IOleDb: makes a base from the template, fills a table and reads it back.
 using System;
 using System.IO;
 using K3IOleDb;
