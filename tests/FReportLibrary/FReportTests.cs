@@ -102,7 +102,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F1_LoadReportFindsTheTemplateAndSetsItsDefaults()
+        public void LoadReportFindsTheTemplateAndSetsItsDefaults()
         {
             FReport report = Loaded(0, Path.ChangeExtension(m_Template, ".fr3"));
             Assert.AreEqual(m_Template, report.sNameForm);
@@ -114,7 +114,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F1_TemplateNameRules()
+        public void TemplateNameRules()
         {
             var report = new FReport(0);
             Assert.AreEqual(1, report.LoadReport(Path.ChangeExtension(m_Template, null)));
@@ -124,7 +124,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F2_ParametersBasesAndLogReachTheReport()
+        public void ParametersBasesAndLogReachTheReport()
         {
             string log = Path.Combine(m_Dir, "report.log");
             File.Delete(log);
@@ -143,7 +143,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F2_LocaleFileIsLoadedWhenTheReportIsShown()
+        public void LocaleFileIsLoadedWhenTheReportIsShown()
         {
             string locale = Path.Combine(m_Dir, "locale.frl");
             File.WriteAllText(locale, "<Locale><Messages><UserBreak Text=\"{0} was stopped\"/></Messages></Locale>");
@@ -158,7 +158,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F3_PrepareClearsTheReadyFlagAndAppendsAnAlbum()
+        public void PrepareClearsTheReadyFlagAndAppendsAnAlbum()
         {
             FReport report = Loaded(102, m_Template);
             report.SetIParameter("prmFrame", 1);
@@ -174,7 +174,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F3_TemplateConnectionShowsTheLogRowsOfItsMode()
+        public void TemplateConnectionShowsTheLogRowsOfItsMode()
         {
             FReport report = Loaded(2, m_Template);
             Assert.AreEqual(1, Prepare(report, false));
@@ -187,7 +187,7 @@ namespace Tests.FReportLibrary
         [TestCase(false, 0, 0f, 150f, 150f, 40f)]
         [TestCase(false, 1, 2f, 141f, 143f, 40f)]
         [TestCase(true, 0, 0f, 191.03f, 191.03f, 10.16f)]
-        public void F3_ColumnsFillThePrintableWidth(bool inch, int frame, float left1, float width1, float left2, float width2)
+        public void ColumnsFillThePrintableWidth(bool inch, int frame, float left1, float width1, float left2, float width2)
         {
             if (inch) Scalar("UPDATE Feature SET val = 1 WHERE Type = 25");
             FReport report = Loaded(0, m_Template);
@@ -203,7 +203,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F3_BaseNotReadyGivesZero()
+        public void BaseNotReadyGivesZero()
         {
             FReport report = Loaded(0, m_Template);
             int result = 1;
@@ -213,7 +213,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F4_PictureReportPreparesOnePagePerDrawing()
+        public void PictureReportPreparesOnePagePerDrawing()
         {
             FReport report = Loaded(0, Template(5));
             report.SetIParameter("prmMode", 5);
@@ -227,7 +227,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F5_SavedPagesLoadIntoAnotherReport()
+        public void SavedPagesLoadIntoAnotherReport()
         {
             FReport report = Loaded(0, m_Template);
             Assert.AreEqual(1, Prepare(report, false));
@@ -244,7 +244,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F5_PreparedFileNameRules()
+        public void PreparedFileNameRules()
         {
             var report = new FReport(0);
             report.SavePrepared(Path.Combine(m_Dir, "a.txt"));
@@ -258,7 +258,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F6_ShowReportPreviewsThePagesModalOrNot()
+        public void ShowReportPreviewsThePagesModalOrNot()
         {
             FReport report = Loaded(205, m_Template);
             report.SetIParameter("prmEdit", 1);
@@ -274,7 +274,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F6_PreviewRules()
+        public void PreviewRules()
         {
             const PreviewButtons limited = PreviewButtons.Open | PreviewButtons.Find | PreviewButtons.Zoom | PreviewButtons.Outline |
                 PreviewButtons.PageSetup | PreviewButtons.Edit | PreviewButtons.Navigator | PreviewButtons.Close;
@@ -292,7 +292,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F7_DesignerOpensWithoutTheReadyFlag()
+        public void DesignerOpensWithoutTheReadyFlag()
         {
             FReport report = Loaded(0, m_Template);
             global::Program.SetReady(m_Project);
@@ -304,7 +304,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F8_FunctionsAreRegisteredOnceAndCalledFromTheTemplate()
+        public void FunctionsAreRegisteredOnceAndCalledFromTheTemplate()
         {
             new FReport(0).Dispose();
             FReport report = Loaded(0, m_Template);
@@ -317,7 +317,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F8_CancelInAFunctionEndsThePrepare()
+        public void CancelInAFunctionEndsThePrepare()
         {
             string path = Path.Combine(m_Dir, "stop.frx");
             File.WriteAllText(path, File.ReadAllText(m_Template).Replace("[prmTitle], [vFeature.sStage]", "[PutMsg(Stop here?)]"));
@@ -329,7 +329,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F8_InchRoundsToTheStepAndFormats()
+        public void InchRoundsToTheStepAndFormats()
         {
             Assert.AreEqual("2'-6 5/16\"", MsgFunc.Inch(30.3, 0, 16), "nearest sixteenth");
             Assert.AreEqual("30.31\"", MsgFunc.Inch(30.3125, 1, 16));
@@ -343,7 +343,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F8_FrameFieldsFillTheFooter()
+        public void FrameFieldsFillTheFooter()
         {
             var page = new ReportPage { PaperWidth = 420 };
             var footer = new PageFooterBand();
@@ -366,7 +366,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F8_LocalWordsFollowTheTableOrder()
+        public void LocalWordsFollowTheTableOrder()
         {
             var dt = new DataTable();
             dt.Columns.Add("Id", typeof(int));
@@ -385,7 +385,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F9_ProgressFormStaysOpenThroughAnAlbumUntilShown()
+        public void ProgressFormStaysOpenThroughAnAlbumUntilShown()
         {
             FReport report = Loaded(0, Template(15));
             Assert.AreEqual(1, Prepare(report, false));
@@ -399,7 +399,7 @@ namespace Tests.FReportLibrary
         }
 
         [Test]
-        public void F9_ADisposedAlbumLeavesTheProgressOfOtherReports()
+        public void ADisposedAlbumLeavesTheProgressOfOtherReports()
         {
             FReport other = Loaded(0, m_Template);
             FReport album = Loaded(0, Template(15));

@@ -54,7 +54,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A1_DatabaseExecutesAndKeepsOnlyCommittedTransactions()
+        public void DatabaseExecutesAndKeepsOnlyCommittedTransactions()
         {
             Assert.AreEqual(3, m_Db.ExecuteEx("update Part set Qty = Qty + 1"));
             Assert.AreEqual((int)ErrorCode.eOk, m_Db.BeginTransaction(4096));
@@ -70,7 +70,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A1_FailedOpenReportsTheSqlError()
+        public void FailedOpenReportsTheSqlError()
         {
             var db = Watch(new AdoDatabaseImpl());
             Assert.IsFalse(db.Open("Data Source=" + m_Path + ".missing", "user", "pwd"));
@@ -81,7 +81,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A1_FailuresWithNoHandlerAttachedAreReturned()
+        public void FailuresWithNoHandlerAttachedAreReturned()
         {
             var db = new AdoDatabaseImpl();
             Assert.IsFalse(db.Open("Data Source=" + m_Path + ".missing", null, null));
@@ -98,7 +98,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A1_LostConnectionIsRepeatedUntilTheCallerGivesUp()
+        public void LostConnectionIsRepeatedUntilTheCallerGivesUp()
         {
             var cmd = Watch(new AdoCommandImpl());
             cmd.SetDatabase(m_Db);
@@ -117,7 +117,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A3_UpdateAndDeleteThatTheCallerGivesUpOnFail()
+        public void UpdateAndDeleteThatTheCallerGivesUpOnFail()
         {
             var rs = Watch(new AdoRecordsetImpl());
             Assert.IsTrue(rs.Open(m_Db, "select * from Part", 1));
@@ -133,7 +133,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A2_CommandWithParametersGivesAffectedCount()
+        public void CommandWithParametersGivesAffectedCount()
         {
             var cmd = Watch(new AdoCommandImpl());
             cmd.SetDatabase(m_Db);
@@ -151,7 +151,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A2_NewCommandAndParameterKeepTheClientDefaults()
+        public void NewCommandAndParameterKeepTheClientDefaults()
         {
             var cmd = Watch(new AdoCommandImpl());
             Assert.AreEqual(1, cmd.CommandType);
@@ -165,7 +165,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A2_ParameterMapsTypeAndDirectionCodes()
+        public void ParameterMapsTypeAndDirectionCodes()
         {
             var param = Watch(new AdoParameterImpl(202, 50, 2, "@name", 0, 0));
             Assert.AreEqual(202, param.ParamType);
@@ -178,7 +178,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A3_RecordsetNavigatesEditsAddsFindsAndDeletes()
+        public void RecordsetNavigatesEditsAddsFindsAndDeletes()
         {
             var rs = Watch(new AdoRecordsetImpl());
             Assert.IsTrue(rs.Open(m_Db, "Part", 2));
@@ -221,7 +221,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A3_MaxRecordsLimitsTheQuery()
+        public void MaxRecordsLimitsTheQuery()
         {
             var rs = Watch(new AdoRecordsetImpl());
             rs.SetMaxRecords(2);
@@ -235,7 +235,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A3_NextRecordsetShowsTheNextResultAfterAFind()
+        public void NextRecordsetShowsTheNextResultAfterAFind()
         {
             var rs = Watch(new AdoRecordsetImpl());
             Assert.IsTrue(rs.Open(m_Db, "select Name from Part where Qty = 10; select Name from Part where Qty = 20", 1));
@@ -245,7 +245,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A3_A4_SchemaRowsAreNavigatedAndRead()
+        public void SchemaRowsAreNavigatedAndRead()
         {
             var rs = Watch(new AdoRecordsetImpl());
             Assert.IsTrue(rs.Open(m_Db, "Part", 2));
@@ -263,7 +263,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A4_ReadOnlyRecordsetReadsRows()
+        public void ReadOnlyRecordsetReadsRows()
         {
             var ro = Watch(new AdoRecordsetROImpl());
             Assert.IsTrue(ro.Open(m_Db, "select Name, Qty from Part order by Id", 1));
@@ -286,7 +286,7 @@ namespace Tests.K3AdoNetImpl
         }
 
         [Test]
-        public void A6_CompactionIsNotSupported()
+        public void CompactionIsNotSupported()
         {
             Assert.Throws<global::K3AdoNetImpl.NotSupportedException>(() => new JetEngineImpl().CCompactDatabase(m_Path, m_Path + ".new"));
         }

@@ -22,7 +22,7 @@ namespace Tests.K3IOleDb
         }
 
         [Test]
-        public void O1_CreatedBaseRunsStatementsAndCounts()
+        public void CreatedBaseRunsStatementsAndCounts()
         {
             var db = new IOleDb();
             db.Init(true);
@@ -32,7 +32,7 @@ namespace Tests.K3IOleDb
         }
 
         [Test]
-        public void O1_FailuresGiveMinusOne()
+        public void FailuresGiveMinusOne()
         {
             var db = new IOleDb();
             db.Init(false);
@@ -45,7 +45,7 @@ namespace Tests.K3IOleDb
         }
 
         [Test]
-        public void O2_RecordSetReadsEachRow()
+        public void RecordSetReadsEachRow()
         {
             var rs = new IOleDbRecordSet();
             rs.Init(false);
@@ -65,7 +65,7 @@ namespace Tests.K3IOleDb
         }
 
         [Test]
-        public void O2_BadFieldsAndFailedOpen()
+        public void BadFieldsAndFailedOpen()
         {
             var rs = new IOleDbRecordSet();
             rs.Init(false);
