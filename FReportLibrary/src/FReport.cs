@@ -558,8 +558,7 @@ namespace FReportLibrary
 
 							// TotalPages holds the page count after this Prepare, which is added
 							// to the album offset used by the next report's page number.
-							int i2 = (int)report1.GetParameterValue("TotalPages");
-							AlbumNPage += i2;
+							AlbumNPage += (int)report1.GetParameterValue("TotalPages");
 						}
 
                         if (conn != null)
@@ -721,7 +720,7 @@ namespace FReportLibrary
             string cmdText = "UPDATE Feature\tSET val = 0 WHERE Type = 34";
             DbCommand cmd = conn.CreateCommand();
             cmd.CommandText = cmdText;
-            int intResult = cmd.ExecuteNonQuery();
+            cmd.ExecuteNonQuery();
             cmd.Dispose();
         }
 
@@ -749,11 +748,8 @@ namespace FReportLibrary
                 SetDefParam();
 
             }
-            catch (Exception exp)
+            catch (Exception)
             {
-                string tt = "Error: TargetSite -" + (exp.TargetSite == null ? "" : exp.TargetSite.ToString()) +
-                "\r\nMessage:" + exp.Message +
-                    "\r\nSource:" + exp.Source;
                 iResult = 0;
             }
             return iResult;
@@ -1015,10 +1011,9 @@ namespace FReportLibrary
 				foreach (ReportPage ppage in report1.Pages)
 				{
 					ppage.Watermark.Enabled = true;
-					string s = sWatermark1;
 					try
 					{
-						ppage.Watermark.Image = Image.FromFile(s);
+						ppage.Watermark.Image = Image.FromFile(sWatermark1);
 					}
 					catch (Exception)
 					{
@@ -1185,7 +1180,6 @@ namespace FReportLibrary
 				//--- Вариант печать для заказчика ---
 				else
 				{
-					page.Border.Lines = BorderLines.None;
 					page.Border.Lines = BorderLines.None;
                     rowf.Visible = false;
 					rowf1.Visible = false;
@@ -1383,8 +1377,7 @@ namespace FReportLibrary
             OleDbConnection c = c0 as OleDbConnection;
             if (c != null)
             {
-                OleDbDataAdapter adapter = new OleDbDataAdapter(sq, c);
-                return adapter;
+                return new OleDbDataAdapter(sq, c);
             }
             else
                 return null;
@@ -1453,7 +1446,7 @@ namespace FReportLibrary
 				}
 
 				//--- Выбор слова водяного знака ---
-				int iwtMark = 1099 + (int)(mode/100);
+				int iwtMark = 1099 + mode/100;
 				// The resource id depends on the mode's hundreds part: mode 205 reads id 1101.
 				sWaterWord = GetSFeaturePrm(c1, "Select StrRes as `Text` From RptStrRes Where LangId = " + lId.ToString() +
 					" And Id = " + iwtMark.ToString());
@@ -1558,17 +1551,11 @@ namespace FReportLibrary
                     ce.ExecuteNonQuery();
                 }
             }
-            catch (Exception exp)
+            catch (Exception)
             {
-                string tt = "Error: TargetSite -" + (exp.TargetSite == null ? "" : exp.TargetSite.ToString()) +
-                "\r\nMessage:" + exp.Message +
-                    "\r\nSource:" + exp.Source;
-
             }
 			DbCommand c2 = c.CreateCommand();
-			OleDbConnection l = c as OleDbConnection;
-
-            if (l != null)
+            if (c is OleDbConnection)
                 c2.CommandText = "CREATE PROCEDURE ALLLog as " + GetAllLog(0);
             c2.ExecuteNonQuery();
             c2.Dispose();
