@@ -874,7 +874,7 @@ namespace FReportLibrary
         public int DesignerReport()
         {
             logWriteLine("designerReport ");
-            Disigner();
+            Designer();
             return 1;
         }
 
@@ -882,7 +882,7 @@ namespace FReportLibrary
         /// Prepares data and layout like PrepareReport but skips the ready-flag handshake, then
         /// opens the designer modally. An error is shown in a message, and the connection closed.
         /// </summary>
-        private void Disigner()
+        private void Designer()
         {
             operation = FR_OPERATION.FR_DESIGN;
             DbConnection conn = null;
@@ -1237,12 +1237,12 @@ namespace FReportLibrary
 						{
                             //Выполнена проверка на пустое значение и во избежание исключения
                             //выполняется присваивание пустой строки приобраузовании значения в строковый тип.
-                            object tempVar = dPrj.GetValue(dPrj.GetOrdinal("LbReport"));
-                            if (tempVar is DBNull)
+                            object lbReport = dPrj.GetValue(dPrj.GetOrdinal("LbReport"));
+                            if (lbReport is DBNull)
                             {
                                 tPageH.Text = "";
                             }
-                            else if (!string.IsNullOrEmpty((string)tempVar))
+                            else if (!string.IsNullOrEmpty((string)lbReport))
                                 tPageH.Text = dPrj.GetString(dPrj.GetOrdinal("LbReport"));
 						}
 						dPrj.Close();
@@ -1263,17 +1263,16 @@ namespace FReportLibrary
 
         private int GetInt32Fld(DataTableReader dtReader, int iField)
         {
-            int g = 0;
+            int value = 0;
             try
             {
-                g = dtReader.GetInt32(iField);
+                value = dtReader.GetInt32(iField);
             }
             catch (System.InvalidCastException)
             {
-                object j = dtReader.GetValue(iField);
-                g = Convert.ToInt32(j);
+                value = Convert.ToInt32(dtReader.GetValue(iField));
             }
-            return g;
+            return value;
         }
 
         /// <summary>
@@ -1282,18 +1281,17 @@ namespace FReportLibrary
         /// </summary>
         private int GetInt32Fld (DbDataReader dtReader, string sName)
         {
-            int g = 0;
+            int value = 0;
             int iField = dtReader.GetOrdinal(sName);
             try
             {
-                g = dtReader.GetInt32(iField);
+                value = dtReader.GetInt32(iField);
             }
             catch (System.InvalidCastException)
             {
-                object j = dtReader.GetValue(iField);
-                g = Convert.ToInt32(j);
+                value = Convert.ToInt32(dtReader.GetValue(iField));
             }
-            return g;
+            return value;
         }
 
         /* устанавливает значение границ листа в зависимости от таблицы полей*/
@@ -1308,7 +1306,7 @@ namespace FReportLibrary
 			int iRow = 0;
 			float rAll = 0;
 			float[] margins = new float[]{ 20, 5, 5, 5 }; //начальные значения границ по умолчанию , .
-			int def = (int)report1.GetParameterValue("prmFrame");
+			int iPrmFrame = (int)report1.GetParameterValue("prmFrame");
             DbCommand cmd = conn.CreateCommand();
             cmd.CommandText = "SELECT * FROM REPFIELD Where IdReport = " + IdReport.ToString() + " order by IdField";
             using (DbDataReader dtReader = cmd.ExecuteReader())
@@ -1333,7 +1331,7 @@ namespace FReportLibrary
                             fields.Add(new KEYVAL(sName, iVal));
                             rAll += iVal * kInch;
                         }
-                        else if (iN == -1 && def == 0)		//--- установка отступов
+                        else if (iN == -1 && iPrmFrame == 0)		//--- установка отступов
                         {
                             if (sName.ToUpper().CompareTo("LEFT") == 0) margins[0] = iVal * kInch;
                             else if (sName.ToUpper().CompareTo("UP") == 0) margins[1] = iVal * kInch;
@@ -1359,7 +1357,7 @@ namespace FReportLibrary
 				rAll = (int)(page.PaperWidth - margins[0] -  margins[2]);
 			//--- неопределенная ошибка ---
 			if (rAll == 0) return 0;
-			if (def> 0) rAll += smDefault * 2;
+			if (iPrmFrame > 0) rAll += smDefault * 2;
 			page.LeftMargin = margins[0];       //20
 			page.TopMargin = margins[1];        //5
 			page.RightMargin = margins[2];      //5
@@ -1496,44 +1494,44 @@ namespace FReportLibrary
 			string sqlTableLogColumnNmbr = string.Join(", ", new string[] { "Id", "WBId", "LogId", "CutId", "Row", "Length", "LongLog", "HalfLog", "Volume", "Material", "Wood", "Name", "WBType", "Type", "SortId", "Flag", "Scheme", "Price", "NameLog", "0 as PPaz", "0 as KPaz", "0 as StripLen", "0 as StripSq", "0 as Nagel", "0 as Pintle", "1 as KD", "LogId*10000 + SortId as KeyId", "ButtEndL", "ButtendR", "0 as prBegin", "0 as prEnd", "Square", "0 as Canal", "Weight" });
 			string sqlTableLogPaz = string.Join(", ", new string[] { "Id", "WB.WBId", "LogId", "CutId", "Row", "Length", "LongLog", "HalfLog", "Volume", "Material", "Wood", "Name", "WBType", "Type", "SortId", "Flag", "Scheme", "Price", "NameLog", "Paz as PPaz", "KKPaz as KPaz", "StripLen", "StripSq", "Nagel", "Pintle", "KD", "KeyId", "ButtEndL", "ButtendR", "prBegin", "prEnd", "Square", "Canal", "Weight" });
 
-			string c = "";
+			string sRowRange = "";
 			// A missing bound counts as 0 and passes the test; prmR1 2 and prmR2 5 give " And Row
 			// Between 2 And 5".
 			if (GetParamValueByName("prmR1")>= 0 || GetParamValueByName("prmR2") >= 0)
-				c = " And Row Between " + Convert.ToString(GetParamValueByName("prmR1")) + " And " + Convert.ToString(GetParamValueByName("prmR2"));
-			string e = "Volume";
+				sRowRange = " And Row Between " + Convert.ToString(GetParamValueByName("prmR1")) + " And " + Convert.ToString(GetParamValueByName("prmR2"));
+			string sVolume = "Volume";
 			if (GetParamValueByName("prmVolume") > 0)
 			{
-				e = "Volume2 as Volume";
+				sVolume = "Volume2 as Volume";
 			}
-			string f = "0 as LongLog";
+			string sLongLog = "0 as LongLog";
 			if (GetParamValueByName("prmLongTable") > 0)
 			{
-				f = "Long as LongLog";
+				sLongLog = "Long as LongLog";
 			}
-			string h = "0 as HalfLog";
+			string sHalfLog = "0 as HalfLog";
 			if (GetParamValueByName("prmHalfTable") > 0)
 			{
-				h = "HalfLog";
+				sHalfLog = "HalfLog";
 			}
-            StringBuilder j = new StringBuilder("Select  " + sqlTableLogPaz + " From( Select Id, WB.WBId, LogId, CutId, Row, Length, " + f + ", " + h + ", " + e + ", Material, Wood, Name, WBType, Type, SortId, Flag, Scheme, Price, NameLog, int(PPaz) as Paz, int(KPaz) as KKPaz, StripLen, StripSq, Nagel, Pintle, 1 as KD, LogId*10000 + SortId as KeyId, ButtEndL, ButtendR, prBegin, prEnd, Square, Canal, Weight From Log, WB Where WB.WBId = Log.WBId ");
+            StringBuilder sql = new StringBuilder("Select  " + sqlTableLogPaz + " From( Select Id, WB.WBId, LogId, CutId, Row, Length, " + sLongLog + ", " + sHalfLog + ", " + sVolume + ", Material, Wood, Name, WBType, Type, SortId, Flag, Scheme, Price, NameLog, int(PPaz) as Paz, int(KPaz) as KKPaz, StripLen, StripSq, Nagel, Pintle, 1 as KD, LogId*10000 + SortId as KeyId, ButtEndL, ButtendR, prBegin, prEnd, Square, Canal, Weight From Log, WB Where WB.WBId = Log.WBId ");
 			if (GetParamValueByName("prmIgnCol") == 0)
 			{
-				j.Append("union all Select " + sqlTableLogColumnNmbr + " From ( Select Id, WBId, LogId, CutId, Row, " + f + ", 0 as HalfLog, Length, " + e + " , Material, Wood, Type, 'Columns' as Name, 509 as WBType, ");
+				sql.Append("union all Select " + sqlTableLogColumnNmbr + " From ( Select Id, WBId, LogId, CutId, Row, " + sLongLog + ", 0 as HalfLog, Length, " + sVolume + " , Material, Wood, Type, 'Columns' as Name, 509 as WBType, ");
 				if (iFlg == 0)
-					j.Append("IIF(LogColumn.WBId = -1, LogColumn.SortId, (Select SortId from WB where WB.WBId = LogColumn.WBId )) as SortId, IIF(LogColumn.WBId = -1, LogColumn.Flag, (Select WB.Flag from WB Where WB.WBId = LogColumn.WBId)) as Flag, ");
+					sql.Append("IIF(LogColumn.WBId = -1, LogColumn.SortId, (Select SortId from WB where WB.WBId = LogColumn.WBId )) as SortId, IIF(LogColumn.WBId = -1, LogColumn.Flag, (Select WB.Flag from WB Where WB.WBId = LogColumn.WBId)) as Flag, ");
 				else if (iFlg == 1)
-					j.Append("(case LogColumn.WBId when -1 then LogColumn.SortId else (Select SortId from WB where WB.WBId = LogColumn.WBId ) end) as SortId, (case LogColumn.WBId when -1 then LogColumn.Flag   else (Select WB.Flag from WB Where WB.WBId = LogColumn.WBId) end) as Flag, ");
-				j.Append("Scheme, Price, NameLog, ButtEnd as ButtEndL, ButtEnd2 as ButtendR, Square, Weight from LogColumn)");
+					sql.Append("(case LogColumn.WBId when -1 then LogColumn.SortId else (Select SortId from WB where WB.WBId = LogColumn.WBId ) end) as SortId, (case LogColumn.WBId when -1 then LogColumn.Flag   else (Select WB.Flag from WB Where WB.WBId = LogColumn.WBId) end) as Flag, ");
+				sql.Append("Scheme, Price, NameLog, ButtEnd as ButtEndL, ButtEnd2 as ButtendR, Square, Weight from LogColumn)");
 			}
 			// Flag is used as a boolean filter on the combined rows, and the optional row range is
 			// appended after it.
-			j.Append(") Where Flag" + c);
+			sql.Append(") Where Flag" + sRowRange);
 			if (GetParamValueByName("prmTypeReport") == 1)
-				j.Append(" order by LogId");
+				sql.Append(" order by LogId");
 			else
-				j.Append(" order by Name, Id");
-			return j.ToString();
+				sql.Append(" order by Name, Id");
+			return sql.ToString();
 		}
 
 		/// <summary>
@@ -1564,7 +1562,7 @@ namespace FReportLibrary
 
         /// <summary>
         /// Gives FastReport the current database string whenever a report's own data connection
-        /// asks for a login; PrepareReport and Disigner set that string before the report runs.
+        /// asks for a login; PrepareReport and Designer set that string before the report runs.
         /// </summary>
         private void environmentSettings1_DatabaseLogin(object sender, FastReport.DatabaseLoginEventArgs e)
         {
