@@ -71,14 +71,12 @@ namespace FReportLibrary
         public static int createFrameFields(ReportPage page, FastReport.BandBase footer, FastReport.Table.TableObject tbl,
             int npage, int modeFrame, int modeRep, int idReport, string sNameReport, int nRpt)
         {
-            int TableWidth = 20;
             // The sub-selects put values from several tables into one row: the project name field
             // for this idReport (IdField -2), the first Content name for repNum, stage and author
             // texts from Feature, and the name of Content row 0. idReport and repNum are integers,
             // so the inserted text is numeric.
             var sqlFrame = "Select (Select NameField From RepField Where IdField = -2 and IdReport = " + idReport.ToString() + ") as PrjName, PrjCustomer, PrjAutor, ORGDEVELOP, prjNum, prjAddr, (Select First(Name) From Content Where repNum = " +
                 repNum.ToString() + ") as NameReport,  (Select First(Text) From Feature Where Type = 39) as prjStadia,  (Select Name From Content Where Id = 0) as oName, (Select Text  from feature Where Type = 19 and Val = 1)  as Autor from PrjMain";
-            int ret = 0;
 
             // State is a flag set, so the mask test opens the connection only when the Open bit is
             // missing, and an open connection is reused.
@@ -167,7 +165,7 @@ namespace FReportLibrary
             }
             cmdquery.Dispose();
 
-            return ret;
+            return 0;
         }
 
         /// <summary>
@@ -205,13 +203,12 @@ namespace FReportLibrary
             // The bracketed names are FastReport expressions, filled in with page numbers when the
             // report is prepared.
             string stotal = "[Page#]" + sFrom + "[TotalPages#]";
-            string scopyr = sCreated;
             string slink = "www.k3.example";
 
             AddTextObjectT(footer, npage, 2, 0, col[0], stotal, 10, false);
             AddTextObjectT(footer, npage, 3, col[0], col[1], soName, 10, false);
             // A zero width, set for narrow pages, means the note cell is not created.
-            if (col[2] > 0) AddTextObjectT(footer, npage, 4, col[0] + col[1], col[2], scopyr, 10, false);
+            if (col[2] > 0) AddTextObjectT(footer, npage, 4, col[0] + col[1], col[2], sCreated, 10, false);
             AddTextObjectT(footer, npage, 5, col[0] + col[1] + col[2], col[3], slink, 10, false);
             footer.Height = 5 * FastReport.Utils.Units.Millimeters; //если маленьуий шрифт..
         }
@@ -274,7 +271,7 @@ namespace FReportLibrary
             to.VertAlign = FastReport.VertAlign.Center;
             FontStyle fs = FontStyle.Regular;
             if (BoldFont) fs |= FontStyle.Bold;
-            to.Font = new Font("Arial", (float)SizeFont, fs);
+            to.Font = new Font("Arial", SizeFont, fs);
             footer.Objects.Add(to);
         }
 
@@ -299,7 +296,7 @@ namespace FReportLibrary
             to.VertAlign = FastReport.VertAlign.Center;
             FontStyle fs = FontStyle.Regular;
             if (BoldFont) fs |= FontStyle.Bold;
-            to.Font = new Font("Arial", (float)SizeFont, fs);
+            to.Font = new Font("Arial", SizeFont, fs);
             footer.Objects.Add(to);
         }
 
@@ -321,8 +318,7 @@ namespace FReportLibrary
         /// </summary>
         public static void PutMsgExc(String s)
         {
-            String title = "MessageBox";
-            MessageBox.Show(s, title);
+            MessageBox.Show(s, "MessageBox");
         }
 
         /// <summary>
@@ -484,13 +480,12 @@ namespace FReportLibrary
                     IntPtr graphicsAddr = (IntPtr)graphicsHandlerProp.GetValue(graphics, null);
 
                     // Use GDI+ to convert images
-                    bool s;
                     // EmfPlusOnly asks for EMF+ records only. A nonzero status means GDI+ failed,
                     // and the exception below ends in the empty catch.
                     var status = GdipConvertToEmfPlus(
                         new HandleRef(graphics, graphicsAddr),
                         new HandleRef(metafile, metafileAddr),
-                        out s,
+                        out bool converted,
                         EmfType.EmfPlusOnly,
                         string.Empty,
                         out IntPtr newMetafileAddr
@@ -563,7 +558,7 @@ namespace FReportLibrary
                 }
                 if (!(nPow < 7))
                 {
-                    iPrec = iPrec1 = iPrec2 = (Int32)64;
+                    iPrec = iPrec1 = iPrec2 = 64;
                 }
                 // Size of one fraction step in inches; for example, precision 16 gives 0.0625.
                 dfrn1 = (1d) / iPrec;
