@@ -200,7 +200,7 @@ namespace K3AdoNetImpl
                         conn = m_db.getConnection();
                         m_cmd.Connection = conn;
                         m_cmd.Transaction = m_db.Transaction;
-                        bool debug = false;
+                        bool failed = false;
                         // Errors from the query itself are handled here: they are logged with the
                         // command text and not thrown, so they do not leave the operation step.
                         // Errors while obtaining the connection do leave it.
@@ -210,7 +210,7 @@ namespace K3AdoNetImpl
                         }
                         catch (Exception x)
                         {
-                            debug = true;
+                            failed = true;
                             logError("Ошибка \n" + x.Message + "\nво время выполнения SQL-запроса\n" + m_cmd.CommandText);
                             m_numAffectedRecords = Utils.INVALID_VALUE;
                         }
@@ -219,7 +219,7 @@ namespace K3AdoNetImpl
                         // значение -1 сохраняется.
                         if (m_numAffectedRecords == Utils.INVALID_VALUE)
                         {
-                            if (!debug)
+                            if (!failed)
                             {
                                 m_numAffectedRecords = 0;
                             }

@@ -487,7 +487,7 @@ namespace K3AdoNetImpl
             try
             {
                 // A fixed value; SetLockType never changes it.
-                return (int)LOCKTYPE_OPTIMISTIC;
+                return LOCKTYPE_OPTIMISTIC;
             }
             catch (Exception e)
             {
@@ -515,7 +515,7 @@ namespace K3AdoNetImpl
         {
             try
             {
-                return (int)CURSORTYPE_UNKNOWN;
+                return CURSORTYPE_UNKNOWN;
             }
             catch (Exception e)
             {
@@ -543,7 +543,7 @@ namespace K3AdoNetImpl
         {
             try
             {
-                return (int)CURSORLOC_NONE;
+                return CURSORLOC_NONE;
             }
             catch (Exception e)
             {
@@ -1241,7 +1241,7 @@ namespace K3AdoNetImpl
             using (SqlCommandBuilder cmdBuilder = new SqlCommandBuilder(m_da))
             {
                 SqlConnection conn = null;
-                RepeatAction action = new RepeatAction(this, me =>
+                new RepeatAction(this, me =>
                 {
                     conn = m_db.getConnection();
                     // The insert and update commands get the same transaction and connection as
@@ -1277,7 +1277,7 @@ namespace K3AdoNetImpl
             using (SqlCommandBuilder cmdBuilder = new SqlCommandBuilder(m_da))
             {
                 SqlConnection conn = null;
-                RepeatAction action = new RepeatAction(this, me =>
+                new RepeatAction(this, me =>
                 {
                     conn = m_db.getConnection();
                     m_da.DeleteCommand = cmdBuilder.GetDeleteCommand();
@@ -1323,7 +1323,7 @@ namespace K3AdoNetImpl
             if (m_curView.Table != null)
             {
                 SqlConnection conn = null;
-                RepeatAction action = new RepeatAction(this, me =>
+                new RepeatAction(this, me =>
                 {
                     conn = m_db.getConnection();
                     using (SqlCommand cmd = conn.CreateCommand())

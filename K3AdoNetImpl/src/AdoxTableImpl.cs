@@ -259,7 +259,7 @@ namespace K3AdoNetImpl
             {
                 // Column is null until AdoxColumnImpl.Create or Open has run, so one of those must
                 // come first.
-                Table.Columns.Append((object)col.Column, DataTypeEnum.adVarWChar, 0);
+                Table.Columns.Append(col.Column, DataTypeEnum.adVarWChar, 0);
             }
             catch (Exception v_e)
             {

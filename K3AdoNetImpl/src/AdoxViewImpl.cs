@@ -79,8 +79,7 @@ namespace K3AdoNetImpl
             {
                 // The view's Command is a command object; its CommandText, read through dynamic,
                 // holds the text. A failed read is logged and null is returned.
-                dynamic result = View.Command.CommandText;
-                return result;
+                return View.Command.CommandText;
             }
             catch (Exception x)
             {
