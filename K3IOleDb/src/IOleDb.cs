@@ -88,24 +88,24 @@ namespace K3IOleDb
             string AssemblyDir = System.IO.Path.GetDirectoryName(AssemblyPath);
             AssemblyDir += "\\";
             //Проверка наличия шаблонной базы
-            string TemplePath = AssemblyDir + "TemplateBase.mdb";
+            string TemplatePath = AssemblyDir + "TemplateBase.mdb";
             // The template is looked up beside the executing assembly. Any existing file at source
             // is deleted and replaced by the copy. When the template is missing, a message box is
             // shown and false is returned, with the data source already set.
-            if (System.IO.File.Exists(TemplePath))
+            if (System.IO.File.Exists(TemplatePath))
             {
                 //Проверяем наличие файла, и если он уже есть, то удаляем
                 if (System.IO.File.Exists(source))
                 {
                     System.IO.File.Delete(source);
                 }
-                System.IO.File.Copy(TemplePath, source);
+                System.IO.File.Copy(TemplatePath, source);
                 m_ConnBuilder.Add("Data Source", source);
                 return true;
             }
             else
             {
-                string msg = "Библиотека '" + TemplePath + "' не найдена!";
+                string msg = "Библиотека '" + TemplatePath + "' не найдена!";
                 System.Windows.Forms.MessageBox.Show(msg);
 
             }
